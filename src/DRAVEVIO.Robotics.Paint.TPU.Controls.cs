@@ -143,7 +143,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 
 	public enum RectangleStyle
 	{
-		Normal, Rounded
+		Normal, Rounded, Negative
 	}
 	#endregion
 

@@ -684,8 +684,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 			get
 			{
 				string sResult = System.Reflection.Assembly.GetExecutingAssembly().ManifestModule.FullyQualifiedName;
-				// Path ends with a backslash, so file names can be appended directly.
-				sResult=Path.GetDirectoryName(sResult) + "\\Resources\\";
+				// Path ends with a separator, so file names can be appended directly.
+				sResult=Path.Combine(Path.GetDirectoryName(sResult), "Resources") + Path.DirectorySeparatorChar;
 				return sResult;
 			}
 		}

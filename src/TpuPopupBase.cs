@@ -170,7 +170,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                     this.TpuFinishPopup(false);
                     if (tpuPopup != null)
                     {
-                        if (tpuPopup.Initialize(m_iTpuApplication))
+                        if (tpuPopup.Initialize(m_iTpuApplication, null))
                         {
                             TpuWindowBase tpuWindowParent = this.GetTpuWindowParent();
                             m_wndActivePopupWindow = tpuPopup;

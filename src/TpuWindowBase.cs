@@ -9,7 +9,7 @@ using DRAVEVIO.Robotics.Paint.Logging;
 using DRAVEVIO.Robotics.Paint.Threading;
 using DRAVEVIO.Robotics.Paint.Resources;
 using DRAVEVIO.Robotics.Paint.TPU.Controls.Internal;
-using DRAVEVIO.Robotics.Paint.TPU.Controls.TpuShortcutBar;
+using static DRAVEVIO.Robotics.Paint.TPU.Controls.TpuShortcutBar;
 using DRAVEVIO.Robotics.Paint.TPU.Attributes;
 
 namespace DRAVEVIO.Robotics.Paint.TPU

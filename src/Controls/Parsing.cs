@@ -309,7 +309,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
               
                 Regex bk = new Regex("border[\\s]*=[\"\\s]*(?<Border>[\\d]+)", RegexOptions.IgnoreCase);
                 sBorder = bk.Match(root.Params).Groups["Border"].Value;
-                intBorder = Convert.ToInt32(sBorder);
+                intBorder = System.Convert.ToInt32(sBorder);
             }
             catch
             {
@@ -360,7 +360,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 
                 Regex bk = new Regex("width[\\s]*=[\"\\s]*(?<Width>[\\d]+)(?<Percent>[%]*)[\"]*", RegexOptions.IgnoreCase);
                 sCellWidth = bk.Match(root.Params).Groups["Width"].Value;
-                cellWidth = Convert.ToInt32(sCellWidth);
+                cellWidth = System.Convert.ToInt32(sCellWidth);
                 if(bk.Match(root.Params).Groups["Percent"].Value.IndexOf('%')>=0)
                     cellWidth = cellWidth*RenderingBlocks.NonRestrictedWidth/100;
             }
@@ -399,7 +399,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                 // The border is read from the parent table. A missing or non-numeric value, or a
                 // null Parent, falls back to 1, and larger values are capped at 1.
                 sBorder = bk.Match(root.Parent.Params).Groups["Border"].Value;
-                Border = Convert.ToInt32(sBorder);
+                Border = System.Convert.ToInt32(sBorder);
                 if (Border > 1)
                     Border = 1;
             }

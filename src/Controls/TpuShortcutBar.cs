@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Serialization;
-using DRAVEVIO.Robotics.Paint.Utilities;
 using System.Xml.Linq;
 using DRAVEVIO.Robotics.Paint.Drawing;
 using System.Drawing.Imaging;
@@ -682,19 +681,19 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			}
 			switch (tpuKey.KeyData)
 			{
-			case DRAVEVIO.Robotics.Paint.TPU.Controls.enumKeys.D1:
+			case DRAVEVIO.Robotics.Paint.TPU.enumKeys.D1:
 				this.ClickedButton(0, TpuShortcutBar.CommandType.Up);
 				break;
-			case DRAVEVIO.Robotics.Paint.TPU.Controls.enumKeys.D2:
+			case DRAVEVIO.Robotics.Paint.TPU.enumKeys.D2:
 				this.ClickedButton(1, TpuShortcutBar.CommandType.Up);
 				break;
-			case DRAVEVIO.Robotics.Paint.TPU.Controls.enumKeys.D3:
+			case DRAVEVIO.Robotics.Paint.TPU.enumKeys.D3:
 				this.ClickedButton(2, TpuShortcutBar.CommandType.Up);
 				break;
-			case DRAVEVIO.Robotics.Paint.TPU.Controls.enumKeys.D4:
+			case DRAVEVIO.Robotics.Paint.TPU.enumKeys.D4:
 				this.ClickedButton(3, TpuShortcutBar.CommandType.Up);
 				break;
-			case DRAVEVIO.Robotics.Paint.TPU.Controls.enumKeys.D5:
+			case DRAVEVIO.Robotics.Paint.TPU.enumKeys.D5:
 				this.ClickedButton(4, TpuShortcutBar.CommandType.Up);
 				break;
 			default:
@@ -711,23 +710,23 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			}
 			switch (tpuKey.KeyData)
 			{
-			case DRAVEVIO.Robotics.Paint.TPU.Controls.enumKeys.D1:
+			case DRAVEVIO.Robotics.Paint.TPU.enumKeys.D1:
 				this.ClickedButton(0, TpuShortcutBar.CommandType.Down);
 				this.ClickedButton(0, TpuShortcutBar.CommandType.Pressed);
 				break;
-			case DRAVEVIO.Robotics.Paint.TPU.Controls.enumKeys.D2:
+			case DRAVEVIO.Robotics.Paint.TPU.enumKeys.D2:
 				this.ClickedButton(1, TpuShortcutBar.CommandType.Down);
 				this.ClickedButton(1, TpuShortcutBar.CommandType.Pressed);
 				break;
-			case DRAVEVIO.Robotics.Paint.TPU.Controls.enumKeys.D3:
+			case DRAVEVIO.Robotics.Paint.TPU.enumKeys.D3:
 				this.ClickedButton(2, TpuShortcutBar.CommandType.Down);
 				this.ClickedButton(2, TpuShortcutBar.CommandType.Pressed);
 				break;
-			case DRAVEVIO.Robotics.Paint.TPU.Controls.enumKeys.D4:
+			case DRAVEVIO.Robotics.Paint.TPU.enumKeys.D4:
 				this.ClickedButton(3, TpuShortcutBar.CommandType.Down);
 				this.ClickedButton(3, TpuShortcutBar.CommandType.Pressed);
 				break;
-			case DRAVEVIO.Robotics.Paint.TPU.Controls.enumKeys.D5:
+			case DRAVEVIO.Robotics.Paint.TPU.enumKeys.D5:
 				this.ClickedButton(4, TpuShortcutBar.CommandType.Down);
 				this.ClickedButton(4, TpuShortcutBar.CommandType.Pressed);
 				break;

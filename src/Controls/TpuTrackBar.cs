@@ -88,7 +88,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			}
 			switch (tpuKey.KeyData)
 			{
-			case DRAVEVIO.Robotics.Paint.TPU.Controls.enumKeys.Left:
+			case DRAVEVIO.Robotics.Paint.TPU.enumKeys.Left:
 				if (this.m_Value > this.m_Minimum)
 				{
 					this.m_Value--;
@@ -96,7 +96,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 						this.OnValueChangedEvent(this, this.m_Value);
 				}
 				return true;
-			case DRAVEVIO.Robotics.Paint.TPU.Controls.enumKeys.Right:
+			case DRAVEVIO.Robotics.Paint.TPU.enumKeys.Right:
 				if (this.m_Value < this.m_Maximum)
 				{
 					this.m_Value++;

@@ -123,7 +123,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
 
         #endregion
         #region Drawing Code
-        protected override void DoDrawGraphics(TpuControlBase.DrawEventArgs e, Rectangle rcClient) {
+        protected override void DoDrawGraphics(DrawEventArgs e, Rectangle rcClient) {
             base.DoDrawGraphics(e, rcClient);
             System.Drawing.Graphics gr = e.Graphics;
             DoPaintGrid(gr, rcClient);
@@ -161,7 +161,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
                 DoPaintTreeViewItem(item, graphics, rcClient, ref position, 0);
             }
             if (m_Border)
-                graphics.DrawRectangle(Paint.Drawing.GdiProxy.BlackPen, rcClient);
+                graphics.DrawRectangle(GdiProxy.BlackPen, rcClient);
         }
 
         private void DoPaintTreeViewItem(TpuTreeViewItem treeviewItem, Graphics graphics, Rectangle rcClient, ref int position, int depth) {
@@ -182,12 +182,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
                     rcItem.Width -= _CrossWidth - 1;
                     rcItem.Y += (rcItem.Height - _CrossWidth) >> 1;
                     rcItem.Height -= _CrossWidth - 1;
-                    graphics.DrawRectangle(Paint.Drawing.GdiProxy.GrayPen, rcItem);
-                    graphics.DrawLine(Paint.Drawing.GdiProxy.BlackPen, rcItem.Left + 2, rcItem.Top + (rcItem.Height >> 1), rcItem.Right - 2, rcItem.Top + (rcItem.Height >> 1));
+                    graphics.DrawRectangle(GdiProxy.GrayPen, rcItem);
+                    graphics.DrawLine(GdiProxy.BlackPen, rcItem.Left + 2, rcItem.Top + (rcItem.Height >> 1), rcItem.Right - 2, rcItem.Top + (rcItem.Height >> 1));
                     // The vertical stroke is drawn only when the item is collapsed, which turns
                     // the minus sign into a plus.
                     if (!treeviewItem.Expanded) {
-                        graphics.DrawLine(Paint.Drawing.GdiProxy.BlackPen, rcItem.Left + (rcItem.Width >> 1), rcItem.Top + 2, rcItem.Left + (rcItem.Width >> 1), rcItem.Bottom - 2);
+                        graphics.DrawLine(GdiProxy.BlackPen, rcItem.Left + (rcItem.Width >> 1), rcItem.Top + 2, rcItem.Left + (rcItem.Width >> 1), rcItem.Bottom - 2);
                     }
                 }
                 rcItem.Width = _IndicatorWidth;

@@ -7,12 +7,10 @@ using DRAVEVIO.Robotics.Paint.TPU.Skin;
 using DRAVEVIO.Robotics.Paint.Resources;
 using DRAVEVIO.Robotics.Paint.Logging;
 using DRAVEVIO.Robotics.Paint.Threading;
-using DRAVEVIO.Robotics.Paint.ApplicationBase;
 
 namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Internal
 {
-    using DRAVEVIO.Robotics.Paint.ApplicationBase.TpuGui;
-    using Resources = DRAVEVIO.Robotics.Paint.Resources.Resources;
+    using PaintResources = DRAVEVIO.Robotics.Paint.Resources.Resources;
 
     /// <summary>
     /// This class is the base for the form.
@@ -54,7 +52,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Internal
         /// <summary>
         /// This object contains a reference to the resources.
         /// </summary>
-        private volatile Resources m_Resources;
+        private volatile PaintResources m_Resources;
         /// <summary>
         /// This is the instance of the active popup window.
         /// </summary>
@@ -949,7 +947,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Internal
         /// <summary>
         /// This method will load the application level resource object
         /// </summary>
-        protected Resources Resources
+        protected PaintResources Resources
         {
             get
             {
@@ -970,7 +968,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Internal
         /// <returns>Returns the string that corresponds to the id</returns>
         public string GetString(Type type, string id)
         {
-            Resources resources = ResourceManager.Instance.LoadResources(type);
+            PaintResources resources = ResourceManager.Instance.LoadResources(type);
             return resources.GetString(id);
         }
         /// <summary>
@@ -980,7 +978,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Internal
         /// <returns>Returns the string</returns>
         public virtual string GetString(string id)
         {
-            Resources r = Resources;
+            PaintResources r = Resources;
             if (r == null)
             {
                 // A missing string comes back as the id in double quotes, so untranslated texts
@@ -1010,7 +1008,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Internal
                 // A null id gives an empty string rather than quotes.
                 return "";
             }
-            Resources r = Resources;
+            PaintResources r = Resources;
             if (r == null)
             {
                 return "\"" + id.ToString() + "\"";
@@ -1059,7 +1057,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Internal
         /// </summary>
         /// <param name="type">The type of the form where the resource is loaded form </param>
         /// <returns>Returns a resource object</returns>
-        protected Resources LoadResources(Type type)
+        protected PaintResources LoadResources(Type type)
         {
             return ResourceManager.Instance.LoadResources(type);
         }
@@ -1072,7 +1070,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Internal
         /// <returns>Returns the resource string</returns>
         protected string GetString(string id, Type type)
         {
-            Resources r = LoadResources(type);
+            PaintResources r = LoadResources(type);
             if (r == null)
             {
                 // A missing resource set is logged and gives an empty string.
