@@ -817,6 +817,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                         // unknown ID hands null to SetFromXml.
                         _menu.SetFromXml(((XmlNode)this.Resources.Xml).SelectSingleNode("/Resources/Menus/Menu[@ID='" + ((XmlNode)((XmlNode)formNode).Attributes["ref"]).Value + "']") as XmlElement);
                     }
+                    m_iTpuApplication.UpdateShortcutMenu();
                 }
                 catch (Exception ex)
                 {

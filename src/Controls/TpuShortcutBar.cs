@@ -157,12 +157,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                 {
                     GrantMode = xmlElement.Attributes["GrantMode"].Value;
                 }
-				// Every child node is cast to XmlElement, so a comment or text node inside the
-				// element throws an InvalidCastException here.
-				foreach (XmlElement node in xmlElement.ChildNodes)
+				// Comments and other non-element nodes are skipped: SetFromXml(null) is false.
+				foreach (XmlNode node in xmlElement.ChildNodes)
 				{
 					TpuShortcutBar.TpuShortcut value = new TpuShortcutBar.TpuShortcut("", "");
-					if (value.SetFromXml(node))
+					if (value.SetFromXml(node as XmlElement))
 					{
 						this.AddSubItem(value);
 					}
@@ -360,10 +359,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 				{
 					this.Text = xmlElement.Attributes["Text"].Value;
 				}
-				foreach (XmlElement node in xmlElement.ChildNodes)
+				foreach (XmlNode node in xmlElement.ChildNodes)
 				{
 					TpuShortcutBar.TpuShortcut value = new TpuShortcutBar.TpuShortcut("", "");
-					if (value.SetFromXml(node))
+					if (value.SetFromXml(node as XmlElement))
 					{
 						this.AddSubItem(value);
 					}
