@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -18,6 +19,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 		public int FinishedThread = -1;
 		public object FinishedData;
 		public Action Deinitialize;
+		public readonly List<string> Commands = new List<string>();
 
 		public TestScreen()
 		{
@@ -40,6 +42,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 		protected override void TpuDeinitializeData()
 		{
 			if (Deinitialize != null) Deinitialize();
+		}
+
+		public override void OnTpuCommand(TpuShortcutBar.TpuShortcut sender)
+		{
+			Commands.Add(sender.ID);
 		}
 
 		public void Queue(Action<object> job, object user)

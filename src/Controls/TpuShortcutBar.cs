@@ -373,6 +373,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			public void Reset()
 			{
 				this.ActiveMenu = this;
+				if (this.TpuShortcutBar != null)
+				{
+					this.TpuShortcutBar.Offset = 0;
+					this.Invalidate();
+				}
 			}
 		}
 
@@ -493,6 +498,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			this.m_bTpuCanFocus = true;
 			this.m_ShortcutMenu = new TpuShortcutMenu();
 			this.m_nButtons = 5;
+			this.m_nButtonWidth = base.ClientSize.Width / this.m_nButtons;
 			this.m_Offset = 0;
 			base.DoubleBuffered = true;
 			this.m_StringFormat = new StringFormat();
@@ -654,7 +660,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			int num = e.X - base.ClientRectangle.Left;
 			num /= this.m_nButtonWidth;
 			// Down is raised before Pressed, so Down handlers see the menu before Pressed. Down
-			// also does the paging and level change.
+			// also does the paging; the level changes on Up.
 			this.ClickedButton(num, TpuShortcutBar.CommandType.Down);
 			this.ClickedButton(num, TpuShortcutBar.CommandType.Pressed);
 			base.OnMouseDown(e);
@@ -736,8 +742,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 		}
 		
 		/// <summary>
-		/// Central dispatch for keys and mouse. Only Down pages or changes level; Pressed and Up
-		/// just raise events for the same slot.
+		/// Central dispatch for keys and mouse. Only Down pages and only Up changes level, after its
+		/// events, so Down, Pressed and Up report the same item.
 		/// </summary>
 		private void ClickedButton(int nButton, TpuShortcutBar.CommandType type)
 		{
@@ -760,8 +766,13 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			{
 				num2 = 1;
 			}
-			if (type == TpuShortcutBar.CommandType.Down && this.m_ShortcutMenu.ActiveMenu.SubItems + num > this.m_nButtons && nButton == this.m_nButtons - 1)
+			if (this.m_ShortcutMenu.ActiveMenu.SubItems + num > this.m_nButtons && nButton == this.m_nButtons - 1)
 			{
+				// The "..." slot raises no command.
+				if (type != TpuShortcutBar.CommandType.Down)
+				{
+					return;
+				}
 				if (this.Offset == 0)
 				{
 					// The first page shows m_nButtons - num - num2 items, so the next page starts
@@ -796,13 +807,13 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 				{
                     
 					TpuShortcutBar.TpuShortcut shortcut;
-                    // The back button: Down moves ActiveMenu to the parent before the events fire,
-                    // while Pressed and Up then fire with the active menu already changed.
+                    // The back button: Up moves ActiveMenu to the parent; the events of all three
+                    // types report the level that was left.
                     if (nButton + this.Offset == 0 && num != 0)
                     {
                         shortcut = this.m_ShortcutMenu.ActiveMenu;
                         shortcut.InSubMenu = false;
-                        if (type == TpuShortcutBar.CommandType.Down)
+                        if (type == TpuShortcutBar.CommandType.Up)
                         {
                             this.m_ShortcutMenu.ActiveMenu = this.m_ShortcutMenu.ActiveMenu.Parent;
                             this.Offset = 0;
@@ -871,7 +882,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                                     this.m_ShortcutMenu.FireOnCommandUp(shortcut);
                                     break;
                             }
-                            // Items with children open as the new level only on Down, after
+                            // Items with children open as the new level only on Up, after
                             // command handlers have run.
                             if (shortcut.SubItems < 1)
                             {
@@ -879,7 +890,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                             }
                             else
                             {
-                                if (type == TpuShortcutBar.CommandType.Down)
+                                if (type == TpuShortcutBar.CommandType.Up)
                                 {
                                     this.m_ShortcutMenu.ActiveMenu = shortcut;
                                     this.Offset = 0;
@@ -897,7 +908,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         /// </summary>
         private bool IsTabbedButton(int item, int tabbedOffset, int upKeyOffset)
         {
-            int tabbedItem = m_nButtons - tabbedOffset - upKeyOffset + Offset;
+            // The back slot is only on the first page.
+            int tabbedItem = m_nButtons - tabbedOffset - (Offset == 0 ? upKeyOffset : 0) + Offset;
 
             if (item == tabbedItem)
             {
