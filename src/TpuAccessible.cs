@@ -9,7 +9,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 	/// Attribute that names a class implementing the ITpuAccessibility interface and
 	/// provides its instantiation.
 	/// </summary>
-	[AttributeUsage(AttributeTargets.Assembly, AllowMultiple = false), ComVisible(false)]
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = false), ComVisible(false)]
 	public class TpuAccessible : System.Attribute
 	{
 		/// <summary>

@@ -95,7 +95,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 
         /// <summary>
         /// Removes this popup from its window, then tells the popup that opened it, or else the
-        /// window, that it finished. With no window ancestor it does nothing.
+        /// window, that it finished; that one deactivates it. With no window ancestor it does
+        /// nothing.
         /// </summary>
         protected void TpuFinishWindow()
         {
@@ -111,7 +112,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 {
                     tpuWindowParent.TpuFinishPopup(false);
                 }
-                this.Deactivate();
             }
         }
         /// <summary>
@@ -246,8 +246,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         /// Detaches the popup and deactivates the active one; nothing happens when no popup is
         /// active.
         /// </summary>
-        protected virtual void TpuPopupFinished(TpuPopupBase tpuPopup)
+        protected override void TpuPopupFinished(TpuPopupBase tpuPopup)
         {
+            base.TpuPopupFinished(tpuPopup);
             if (this.m_wndActivePopupWindow != null)
             {
                 if (tpuPopup != null)

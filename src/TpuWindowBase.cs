@@ -46,9 +46,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 
         private Image  _imageBackground = null;
         /// <summary>
-        /// Drawing a background needs both the image and these attributes. SetBackground sets only
-        /// the image, so that image is not drawn unless resource loading already created the
-        /// attributes.
+        /// Drawing a background needs both the image and these attributes; SetBackground and
+        /// resource loading set both.
         /// </summary>
         private System.Drawing.Imaging.ImageAttributes _imageArributesBackground = null;
 
@@ -242,6 +241,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         protected void SetBackground(Image image)
 		{
 			_imageBackground = image;
+			_imageArributesBackground = new System.Drawing.Imaging.ImageAttributes();
+			Invalidate();
 		}
 
 		#endregion
@@ -420,13 +421,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             {
                 return true;
             }
-			
-			// OnTpuKeyUp runs only when nothing else consumed the key. Key char and key down have
-			// no such last hook.
-			if (OnTpuKeyUp(keyCode) == true)
-			{
-				return true;
-			}
 			return false;
 		}
 
@@ -656,8 +650,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         #region TpuFinishWindow
 
         /// <summary>
-        /// A root window is closed by the application. A child window detaches from its parent,
-        /// then deactivates and finishes itself. Dismissable is always true after this call.
+        /// A root window is closed by the application. A child window is detached, deactivated and
+        /// finished by its parent. Dismissable is always true after this call.
         /// </summary>
         public void TpuFinishWindow()
         {
@@ -684,10 +678,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 				{
 					Log.Exception(ex);
 				}
-				// Runs even if detaching threw. TpuDoneChildWindow already deactivates and
-				// finishes this window, so both steps can run twice.
-				Deactivate();
-				Done();
 			}
         }
 
@@ -946,6 +936,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             if (tpuWindow._internalWindow == false)
             {
 				Deactivate();
+				// The root hosts the child, so it stays shown under it.
+				if (_tpuParentWindow == null)
+				{
+					Visible = true;
+				}
             }
 			return true;
 		}
@@ -1028,6 +1023,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 				return false;
 			}
 			tpuWindow.Parent = this;
+			tpuWindow.BringToFront();
+			tpuWindow.Activate();
             m_iTpuApplication.ChildWindowChanged(this);
             return true;
         }
@@ -1051,6 +1048,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 			tpuFinishedChildWindow.Hide();
 			tpuFinishedChildWindow.Deactivate();
 			tpuFinishedChildWindow.Done();
+			tpuFinishedChildWindow.Parent = null;
 
 			if (tpuFinishedChildWindow == _activeChildWindow)
 			{
@@ -1064,6 +1062,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 			}
 			if (_activeChildWindow == null)
 			{
+				// This window was deactivated when the child took over.
+				if (!_isActive)
+				{
+					Activate();
+				}
 				m_iTpuApplication.ChildWindowChanged(this);
 			}
 			else

@@ -82,6 +82,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 		[Fact]
 		public void ItemsNotGrantedRaiseNotGrantedOnEveryPageUntilTheGrantChanges()
 		{
+			// The busy message of the data initialization is over.
+			Assert.True(TestScreen.PumpUntil(() => m_Screen.FinishedData != null));
 			Press(enumKeys.D5);
 			Press(enumKeys.D1);
 			Assert.Equal(new[] { "NotGranted 5" }, Take());

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -19,17 +21,58 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 		public int FinishedThread = -1;
 		public object FinishedData;
 		public Action Deinitialize;
+		public ManualResetEvent InitializeGate;
 		public readonly List<string> Commands = new List<string>();
+		private readonly List<string> m_Hooks = new List<string>();
 
-		public TestScreen()
+		public TestScreen(params Control[] controls)
 		{
 			Label.Name = "lblTest";
 			Controls.Add(Label);
+			Controls.AddRange(controls);
+		}
+
+		/// <summary>
+		/// How often the named hook ran.
+		/// </summary>
+		public int Hook(string name)
+		{
+			lock (m_Hooks) return m_Hooks.Count(hook => hook == name);
+		}
+
+		private void Record(string name)
+		{
+			lock (m_Hooks) m_Hooks.Add(name);
+		}
+
+		protected override void TpuActivate()
+		{
+			base.TpuActivate();
+			Record("Activate");
+		}
+
+		protected override void TpuDeactivate()
+		{
+			base.TpuDeactivate();
+			Record("Deactivate");
+		}
+
+		protected override void TpuDone()
+		{
+			Record("Done");
+		}
+
+		protected override void TpuPopupFinished(TpuPopupBase tpuPopup)
+		{
+			base.TpuPopupFinished(tpuPopup);
+			Record("PopupFinished");
 		}
 
 		protected override object TpuInitializeData()
 		{
 			InitializeThread = Thread.CurrentThread.ManagedThreadId;
+			if (InitializeGate != null) InitializeGate.WaitOne();
+			Record("InitializeData");
 			return "data";
 		}
 
@@ -37,10 +80,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 		{
 			FinishedThread = Thread.CurrentThread.ManagedThreadId;
 			FinishedData = data;
+			Record("InitializeDataFinished");
 		}
 
 		protected override void TpuDeinitializeData()
 		{
+			Record("DeinitializeData");
 			if (Deinitialize != null) Deinitialize();
 		}
 
@@ -52,6 +97,26 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 		public void Queue(Action<object> job, object user)
 		{
 			QueueJob(value => job(value), user);
+		}
+
+		public void Queue2(Action<object, object> job, object user1, object user2)
+		{
+			QueueJob2((value1, value2) => job(value1, value2), user1, user2);
+		}
+
+		public void Background(Image image)
+		{
+			SetBackground(image);
+		}
+
+		public void Message(string message)
+		{
+			TpuShowMessage(message);
+		}
+
+		public void Progress(int progress)
+		{
+			TpuSetProgress(progress);
 		}
 
 		/// <summary>
@@ -66,6 +131,59 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 				Thread.Sleep(10);
 			}
 			return condition();
+		}
+	}
+
+	/// <summary>
+	/// A control that records the keys it gets.
+	/// </summary>
+	public class KeyControl : TpuControlBase
+	{
+		public readonly List<string> Keys = new List<string>();
+
+		public KeyControl(int tabIndex, bool lockable)
+		{
+			TabIndex = tabIndex;
+			m_bTpuFocusLockable = lockable;
+		}
+
+		public override bool OnTpuKeyDown(TpuKeyEventArgs tpuKey)
+		{
+			Keys.Add("Down " + tpuKey.KeyData);
+			return base.OnTpuKeyDown(tpuKey);
+		}
+
+		public override bool OnTpuKeyUp(TpuKeyEventArgs tpuKey)
+		{
+			Keys.Add("Up " + tpuKey.KeyData);
+			return base.OnTpuKeyUp(tpuKey);
+		}
+	}
+
+	/// <summary>
+	/// A popup that records its deactivations and the popups it opened that finished.
+	/// </summary>
+	public class TestPopup : TpuPopupBase
+	{
+		public readonly KeyControl Control = new KeyControl(0, false);
+		public int Deactivations;
+		public readonly List<TpuPopupBase> Finished = new List<TpuPopupBase>();
+
+		public TestPopup()
+		{
+			Size = new Size(200, 100);
+			Controls.Add(Control);
+		}
+
+		protected override void TpuDeactivate()
+		{
+			Deactivations++;
+		}
+
+		protected override void TpuPopupFinished(TpuPopupBase tpuPopup)
+		{
+			Finished.Add(tpuPopup);
+			base.TpuPopupFinished(tpuPopup);
 		}
 	}
 }
