@@ -534,11 +534,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
 
         /// <summary>
         /// Any change of selection ends an open editor first, so a modifier is never left editing
-        /// an item that is no longer selected. Note that m_ActiveModifyer is not cleared here.
+        /// an item that is no longer selected.
         /// </summary>
         private void FireSelectionChanged() {
             if(this.m_ActiveModifyer != null) {
-                this.m_ActiveModifyer.Deactivate(this);
+                this.FinishEdit();
             }
             if(this.m_SelectionChanged != null) {
                 this.m_SelectionChanged(this, this.m_Selection);
@@ -584,9 +584,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
             foreach(ITpuPropertyItem iTpuPropertyItem in this.m_lstPropertyItems) {
                 itemNumber++;
                 // itemNumber counts visible rows from zero across the roots and their expanded
-                // descendants. m_ScrollOffset is not subtracted, so the rectangle is in unscrolled
-                // content coordinates. If the item is never found, the index ends at the last
-                // visible row.
+                // descendants; m_ScrollOffset is subtracted below, as painting does. If the item is
+                // never found, the index ends at the last visible row.
                 if((iTpuPropertyItem == iPropertyItem) || this.GetItemRect(iPropertyItem, iTpuPropertyItem, ref itemNumber)) {
                     break;
                 }
@@ -596,9 +595,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
                 // name columns, and leaves out the type column when that column is shown. It
                 // starts 1px higher and is 1px narrower in height, matching the cell background
                 // drawn by DoPaintGridItem.
-                return new Rectangle(0x10 + this.m_WidthName, (itemNumber * (this.m_CharacterHeight + 4)) - 1, ((base.Width - 0x10) - this.m_WidthName) - this.m_WidthType + 1, (this.m_CharacterHeight + 4) - 1);
+                return new Rectangle(0x10 + this.m_WidthName, ((itemNumber - this.m_ScrollOffset) * (this.m_CharacterHeight + 4)) - 1, ((base.Width - 0x10) - this.m_WidthName) - this.m_WidthType + 1, (this.m_CharacterHeight + 4) - 1);
             }
-            return new Rectangle(0x10 + this.m_WidthName, (itemNumber * (this.m_CharacterHeight + 4)) - 1, (base.Width - 0x10) - this.m_WidthName + 1, (this.m_CharacterHeight + 4) - 1);
+            return new Rectangle(0x10 + this.m_WidthName, ((itemNumber - this.m_ScrollOffset) * (this.m_CharacterHeight + 4)) - 1, (base.Width - 0x10) - this.m_WidthName + 1, (this.m_CharacterHeight + 4) - 1);
         }
 
         private bool GetItemRect(ITpuPropertyItem iPropertyItem, ITpuPropertyItem iPropertyItemList, ref int offset) {
@@ -783,7 +782,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
             }
             this.m_ScrollOffset = 0;
             this.EnsureSelectionIsVisible();
-            base.Invalidate();
+            this.Redraw();
             if(this.m_SelectionChanged != null) {
                 this.m_SelectionChanged(this, this.m_Selection);
             }
@@ -794,18 +793,19 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
                 if(this.m_lstPropertyItems.Count > 0) {
                     this.m_Selection = this.m_lstPropertyItems[0];
                 }
-                base.Invalidate();
+                this.Redraw();
             } else {
-                ITpuPropertyItem iTpuPropertyItem = null;
-                // This loop repeats while GetParent finds a parent of the selection. It expands
-                // only the nearest collapsed parent, and it never moves upward from the selection
-                // itself.
+                ITpuPropertyItem iTpuPropertyItem = this.m_Selection;
+                // This loop walks up from the selection to its root and expands every collapsed
+                // parent on the way, then scrolls the selection into view.
                 do {
-                    iTpuPropertyItem = this.GetParent(this.Selection, this.m_lstPropertyItems);
+                    iTpuPropertyItem = this.GetParent(iTpuPropertyItem, this.m_lstPropertyItems);
                     if(((iTpuPropertyItem != null) && !iTpuPropertyItem.Expanded)) {
                         iTpuPropertyItem.Expanded = true;
                     }
                 } while(iTpuPropertyItem != null);
+                this.EnsureVisible(this.m_Selection);
+                this.Redraw();
             }
         }
 

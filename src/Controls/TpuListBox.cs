@@ -77,6 +77,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         if (value < 0 || value >= m_lstItems.Count)
         {
           this.m_nCursor = 0;
+          TpuInvalidate();
           FireCursorChanged();
           return;
         }
@@ -84,6 +85,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         if (m_nCursor == value)
           return;
         m_nCursor = value;
+        TpuInvalidate();
         FireCursorChanged();
       }
     }
@@ -113,7 +115,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         return -1;
       for (int i = 0; i < m_lstItems.Count; i++)
       {
-        if (m_lstItems[i].Tag != null && m_lstItems[i].Tag.Equals(tag))
+        if (TagEquals(m_lstItems[i].Tag, tag))
         {
           Cursor = i;
           return i;
@@ -345,6 +347,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
       {
         if (!Enabled)
           return;
+        base.OnClick(e);
         // The click position is read from the current mouse position, because click events carry
         // no coordinates.
         Point pt = PointToClient(System.Windows.Forms.Control.MousePosition);
@@ -404,11 +407,21 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             text = resources.GetString(value.DeclaringType.FullName + "." + value.Name);
           if (text.Length < 1)
             text = value.Name;
-          // The Tag holds the FieldInfo, not the enum value, so Tag based selection has to compare
-          // against FieldInfo.
+          // The Tag holds the FieldInfo, not the enum value; Tag based selection takes either.
           m_lstItems.Add(new TpuListBoxItem(text, value));
         }
       }
+    }
+
+    /// <summary>
+    /// An enum value matches the FieldInfo that FillEnumEntries put in the Tag.
+    /// </summary>
+    private static bool TagEquals(object tag, object value)
+    {
+      FieldInfo fieldInfo = tag as FieldInfo;
+      if (fieldInfo != null && value is Enum)
+        tag = fieldInfo.GetValue(null);
+      return tag != null && tag.Equals(value);
     }
 
     public T GetEnumEntry<T>(int index)
@@ -443,7 +456,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
       int nIndex = -1;
       for (int i = 0; i < m_lstItems.Count; i++)
       {
-        if (m_lstItems[i].Tag != null && Object.Equals(m_lstItems[i].Tag, value))
+        if (TagEquals(m_lstItems[i].Tag, value))
         {
           nIndex = i; break;
         }

@@ -79,6 +79,9 @@ public class TpuPropertyGrid : TpuControlBase
 		m_bTpuCanFocus = true;
 		m_bTpuFocusLockable = true;
 		m_PropertyGrid.SelectionColor = Color.Orange;
+		// The inner grid is painted through this control and never has Windows focus.
+		m_PropertyGrid.AlwaysShowCursor = true;
+		m_PropertyGrid.Font = Font;
 	}
 
 	private void m_PropertyGrid_RedrawOrdered()
@@ -276,8 +279,12 @@ public class TpuPropertyGrid : TpuControlBase
 		set
 		{
 			base.Font = value;
-			// Passes the font on so the grid draws its rows with the same font.
-			m_PropertyGrid.Font = value;
+			// Passes the font on so the grid draws its rows with the same font; the base
+			// constructor sets the font before the grid exists.
+			if (m_PropertyGrid != null)
+			{
+				m_PropertyGrid.Font = value;
+			}
 		}
 	}
 }

@@ -13,8 +13,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         //holds the values used to display the property items' information
         string m_strType, m_strName;
         /// <summary>
-        /// Must be non-null: the Value getter calls ToString on it, and the two-argument
-        /// constructor calls GetType on it.
+        /// May be null (Value is then null), except in the two-argument constructor, which calls
+        /// GetType on it.
         /// </summary>
         object m_Value;
         /// <summary>
@@ -58,7 +58,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 		{
 			// Returns the string form, not the stored object, so reading Value and assigning it
 			// back replaces the object with its text.
-			get { return m_Value.ToString(); }
+			get { return m_Value == null ? null : m_Value.ToString(); }
 			set { m_Value = value; }
 		}
 

@@ -30,7 +30,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         /// <summary>
         /// Recursive flattening. A node with one child yields that child's value with no brackets,
         /// a leaf yields Value.ToString(), and two or more children yield "[a,b,c]". So a group
-        /// holding groups of 1 and of 2 and 3 gives "[1,[2,3]]". A leaf with a null Value throws.
+        /// holding groups of 1 and of 2 and 3 gives "[1,[2,3]]". A leaf with a null Value yields "".
         /// </summary>
         public string GetValue(ITpuPropertyItem iTpuPropertyItem)
         {
@@ -40,7 +40,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             }
             else if (iTpuPropertyItem.Children.Count == 0)
             {
-                return iTpuPropertyItem.Value.ToString();
+                return System.Convert.ToString(iTpuPropertyItem.Value);
             }
             else
             {

@@ -532,8 +532,32 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
                 SelectionChanged(this, this.m_Selection);
         }
         
+        /// <summary>
+        /// Scrolls so that the item's row lies inside the client area.
+        /// </summary>
         private void EnsureVisible(TpuTreeViewItem iProperyItem) {
+            int line = -1;
+            if (iProperyItem == null || !GetLine(this.m_Items, ref line, iProperyItem))
+                return;
+            int rows = ClientSize.Height / m_CharacterHeight;
+            if (m_ScrollOffset > line)
+                m_ScrollOffset = line;
+            else if (m_ScrollOffset + rows < line + 1)
+                m_ScrollOffset = line - rows + 1;
+            if (m_ScrollOffset < 0)
+                m_ScrollOffset = 0;
+        }
 
+        /// <summary>
+        /// Counts the visible rows up to the target in paint order; false when it is not visible.
+        /// </summary>
+        private bool GetLine(IList<TpuTreeViewItem> items, ref int line, TpuTreeViewItem target) {
+            foreach (TpuTreeViewItem item in items) {
+                line++;
+                if (item == target || (item.Expanded && GetLine(item.Children, ref line, target)))
+                    return true;
+            }
+            return false;
         }
         #endregion
     }
