@@ -154,7 +154,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         {
             get
             {
-                // Zero when either dimension is zero, which makes GetCurrentColumn divide by zero.
+                // Zero when either dimension is zero; GetCurrentColumn then gives column 0.
                 return _numberOfColumns * _numberOfRows;
             }
         }
@@ -188,6 +188,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                 // While a resize is pending the column is worked out in the old layout, because
                 // the thumbnails have not yet been redrawn.
                 columns = PreviousNumberOfColumns;
+            }
+
+            // A view smaller than one item has no grid.
+            if (columns * this.NumberOfRows == 0)
+            {
+                return 0;
             }
 
             //do the initial calculation

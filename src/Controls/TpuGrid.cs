@@ -48,15 +48,18 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			internal TpuGrid m_TpuGrid;
 
 			protected ImageList m_ImageList;
+			/// <summary>
+			/// The owning grid's image list, which painting uses.
+			/// </summary>
 			public ImageList ImageList
 			{ 
 				get 
 				{
-					return m_ImageList;
+					return m_TpuGrid != null ? m_TpuGrid.ImageList : m_ImageList;
 				}
 				set 
 				{
-					m_ImageList = value;
+					if (m_TpuGrid != null) m_TpuGrid.ImageList = value; else m_ImageList = value;
 				}
 			}
 
@@ -346,12 +349,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			}
 			set
 			{
-				// CursorChanged runs before the new header count is stored, so its clamping uses
-				// the old count.
-				CursorChanged();
 				if (m_nRowsHeader == value)
 					return;
 				m_nRowsHeader = value;
+				// The cursor is clamped with the new header count.
+				CursorChanged();
 				TpuInvalidate();
 			}
 		}
@@ -363,10 +365,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			}
 			set
 			{
-				CursorChanged();
 				if (m_nColumnsHeader == value)
 					return;
 				m_nColumnsHeader = value;
+				CursorChanged();
 				TpuInvalidate();
 			}
 		}
@@ -529,6 +531,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 					g.DrawRectangle(new Pen(Color.Black), rcClient);
 					return;
 				}
+				g.Clear(m_colorBackground);
 				DrawFocusBorder(g, ref rcClient);
 				#region Vertical scrollbar
 				int nRowsVisible;
@@ -632,7 +635,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 							{
 								if (x < m_nRowsHeader || c < m_nColumnsHeader)
 								{
-									if (x == this.Row || (c == this.Column && !this.WholeLineSelection))
+									if (row == this.Row || (column == this.Column && !this.WholeLineSelection))
 										g.FillRectangle(m_BrushHeaderBackgroundSelected, rc);
 									else
 										g.FillRectangle(m_BrushHeaderBackground, rc);
@@ -817,7 +820,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 						m_bFilterNextKeyEvents = true;
 						break;
 					case enumKeys.Down:
-						if (m_Cursor.Y < this.Items.Rows)
+						if (m_Cursor.Y < this.Items.Rows - 1)
 							return true;
 						m_bFilterNextKeyEvents = true;
 						break;
@@ -1009,7 +1012,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 					dView -= count;
 					break;
 				case NavigationDirection.First:
-					dView = m_nRowsHeader;
+					// Offset 0 shows the first data row under the header rows.
+					dView = 0;
 					break;
 				case NavigationDirection.Last:
 					dView = m_GridData.Rows;
@@ -1055,19 +1059,30 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 				m_ViewOffset.Y += 1;
 				d++;
 			}
-			// Scrolls up while the row above the cursor would be off the top, keeping one row of
-			// context visible.
-			while ((m_Cursor.Y - m_ViewOffset.Y - 1) * m_nCellHeight < 0 && m_ViewOffset.Y > 0)
+			// Scrolls up while the cursor row would be under the header rows.
+			while ((m_Cursor.Y - m_ViewOffset.Y - m_nRowsHeader) * m_nCellHeight < 0 && m_ViewOffset.Y > 0)
 			{
 				m_ViewOffset.Y -= 1;
 				d--;
+			}
+			// Scrolls the columns after the header columns so the cursor column is shown whole.
+			int dX = 0;
+			while (m_Cursor.X - m_ViewOffset.X < m_nColumnsHeader && m_ViewOffset.X > 0)
+			{
+				m_ViewOffset.X -= 1;
+				dX--;
+			}
+			while (m_Cursor.X - m_ViewOffset.X > m_nColumnsHeader && GetCellExtends(m_Cursor.X, m_Cursor.Y).Right - 1 > this.ClientRectangle.Width)
+			{
+				m_ViewOffset.X += 1;
+				dX++;
 			}
 			try
 			{
 				// Listener exceptions are logged so one failing handler does not stop the cursor
 				// notification or scrollbar update.
 				if (m_OnScroll != null)
-					m_OnScroll(0, d);
+					m_OnScroll(dX, d);
 			}
 			catch (Exception e)
 			{
@@ -1117,7 +1132,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 				DrawFocusBorder(null, ref rc);
 				// Row and ColumnsHeader are not scrolled
 				x = (pt.Y - this.ClientRectangle.Top) / m_nCellHeight + m_ViewOffset.Y;
-				if (x < m_nRowsHeader || x >= m_GridData.Rows)
+				if (x - m_ViewOffset.Y < m_nRowsHeader || x >= m_GridData.Rows)
 					return;
 				m_Cursor.Y = x;
 				if (m_bWholeLineSelection)

@@ -195,6 +195,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
 
         public void StartLoading() {
             this._loadingFinished = false;
+            this._initialize = true;
         }
 
         public void FinishedLoading() {
@@ -246,10 +247,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
                 base.Controls.Add(this._loadingLabel);
                 this.Invalidate();
                 this._initialize = false;
-            } else if (this._loadingFinished && this._loadingLabel != null) {
+            } else if (this._loadingFinished && base.Controls.Contains(this._loadingLabel)) {
                 base.Controls.Remove(this._loadingLabel);
                 this._initialize = true;
-                this._loadingLabel = null;
             }
 
             // With no skin, only the background and a 1-pixel border are drawn. The width and
@@ -829,12 +829,15 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
         /// </summary>
         public void RemoveAll() {
             this._items.Clear();
+            // The cursor and the visible range start again at the top.
+            this._cursor = 0;
+            this._grid = new Grid(0, 0, 0, 0);
             this.Invalidate();
         }
 
         public void Select(string text, StringComparison stringComparison) {
-            // Matches the text exactly. The stringComparison argument is not used in the search.
-            int index = this._items.FindIndex(x => x.Text == text);
+            // Matches the text as stringComparison says.
+            int index = this._items.FindIndex(x => string.Equals(x.Text, text, stringComparison));
             
             if (index != -1) {
                 this.Cursor = index;
@@ -1008,11 +1011,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
 
             //y - beware we might have scrolled down so we need to calculate that too
             int visibleY = point.Y / this._itemSize.Height;
-            // An offset for how far the view is scrolled, worked out from the cursor row. For
-            // example, cursor 30 with 2 columns and a grid of 10 gives (15 / 10) × 5 = 5 rows
-            // added.
-            int cursorNrOfRowsYourScrolledDownOne = (this._cursor / this._grid.NumberOfColumns) / this._grid.GridSize * this._grid.NumberOfRows;
-            int index = visibleX + (visibleY * this._grid.NumberOfColumns) + cursorNrOfRowsYourScrolledDownOne;
+            // The first visible item is where the view is scrolled to.
+            int index = visibleX + (visibleY * this._grid.NumberOfColumns) + this._grid.FirstVisibleIndex;
             this.Cursor = index;
         }
 

@@ -31,8 +31,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 
 		public TpuScrollBar(bool horizontal)
 		{
-			// m_Skin is read inside the constructor, so a skin set later does not change these
-			// brushes.
+			// No skin is set yet; SetSkin replaces these brushes with the skin's.
 			if (m_Skin != null)
 				m_BackgroundBrush = m_Skin.Controls.ScrollBarBrush;
 			else
@@ -86,6 +85,16 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			}
 		}
 
+		public override void SetSkin(DRAVEVIO.Robotics.Paint.TPU.Skin.Skin skin)
+		{
+			base.SetSkin(skin);
+			if (m_Skin != null)
+			{
+				m_BackgroundBrush = m_Skin.Controls.ScrollBarBrush;
+				m_DesktopBrush = m_Skin.Controls.DesktopBrush;
+			}
+		}
+
 		// BackColor - just redeclare the Backcolor to make persistent changes. 
         public override Color BackColor
 		{
@@ -130,7 +139,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			if (m_bHorizontal)
 				RectB.X = (int)Math.Ceiling((double)((Position * rcClient.Width) / nSize + rcClient.Left));
 			else
-				RectB.Y = (int)Math.Ceiling((double)((Position * (Rect.Height - RectB.Height)) / nSize + rcClient.Top));
+				// Position runs up to Max less the visible part, where the thumb ends the track.
+				RectB.Y = Math.Min(Position * (Rect.Height - RectB.Height) / Math.Max(1, nSize - VisiblePartSize), Rect.Height - RectB.Height) + rcClient.Top;
 			g.FillRectangle(m_DesktopBrush, RectB);
 			g.DrawRectangle(m_BorderPen, RectB);
 			// Grip lines:
