@@ -6,6 +6,7 @@ using System.Threading;
 using System.Windows.Forms;
 using TpuExample;
 using Xunit;
+using static DRAVEVIO.Robotics.Paint.TPU.Controls.Tests.TestScreen;
 
 namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 {
@@ -53,13 +54,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 	/// </summary>
 	public class FrameworkTests
 	{
-		private static void Press(MainForm host, enumKeys key)
-		{
-			host.TpuKeyDown(new TpuKeyEventArgs(key));
-			host.TpuKeyChar(new TpuKeyEventArgs(key));
-			host.TpuKeyUp(new TpuKeyEventArgs(key));
-		}
-
 		[Fact]
 		public void ScreenLifecycleRunsEachHookOnceWithTheBusyMessage()
 		{

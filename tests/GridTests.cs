@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using System.Xml;
 using TpuExample;
 using Xunit;
+using static DRAVEVIO.Robotics.Paint.TPU.Controls.Tests.TestScreen;
 
 namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 {
@@ -16,34 +17,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 	/// </summary>
 	public class GridTests
 	{
-		private static Bitmap Draw(Control control)
-		{
-			Bitmap bitmap = new Bitmap(control.Width, control.Height);
-			control.DrawToBitmap(bitmap, new Rectangle(Point.Empty, control.Size));
-			return bitmap;
-		}
-
-		private static bool HasColour(Control control, Color colour)
-		{
-			using (Bitmap bitmap = Draw(control))
-			{
-				for (int x = 0; x < bitmap.Width; x++)
-					for (int y = 0; y < bitmap.Height; y++)
-						if (bitmap.GetPixel(x, y).ToArgb() == colour.ToArgb()) return true;
-			}
-			return false;
-		}
-
-		private static void Press(MainForm host, enumKeys key, int times = 1)
-		{
-			for (int i = 0; i < times; i++)
-			{
-				host.TpuKeyDown(new TpuKeyEventArgs(key));
-				host.TpuKeyChar(new TpuKeyEventArgs(key));
-				host.TpuKeyUp(new TpuKeyEventArgs(key));
-			}
-		}
-
 		private class ClickableGrid : TpuGrid
 		{
 			public void Tap(Point point)

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using DRAVEVIO.Robotics.Paint.Resources;
 using TpuExample;
 using Xunit;
+using static DRAVEVIO.Robotics.Paint.TPU.Controls.Tests.TestScreen;
 
 namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 {
@@ -19,26 +20,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 	/// </summary>
 	public class ListControlTests
 	{
-		private static readonly int Orange = Color.FromArgb(0xff, 0xa5, 0x00).ToArgb();
-
-		private static bool HasColour(Control control, int argb)
-		{
-			using (Bitmap bitmap = new Bitmap(control.Width, control.Height))
-			{
-				control.DrawToBitmap(bitmap, new Rectangle(Point.Empty, control.Size));
-				for (int x = 0; x < bitmap.Width; x++)
-					for (int y = 0; y < bitmap.Height; y++)
-						if (bitmap.GetPixel(x, y).ToArgb() == argb) return true;
-			}
-			return false;
-		}
-
-		private static void Press(MainForm host, enumKeys key)
-		{
-			host.TpuKeyDown(new TpuKeyEventArgs(key));
-			host.TpuKeyChar(new TpuKeyEventArgs(key));
-			host.TpuKeyUp(new TpuKeyEventArgs(key));
-		}
+		private static readonly Color Orange = Color.FromArgb(0xff, 0xa5, 0x00);
 
 		/// <summary>
 		/// A: A1, A2 (read-only); B; C.
@@ -218,7 +200,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 			tree.OnEnter += sender => entered++;
 			using (MainForm host = new MainForm(new TestScreen(tree)))
 			{
-				Assert.True(HasColour(tree, Color.Green.ToArgb()));
+				Assert.True(HasColour(tree, Color.Green));
 				Press(host, enumKeys.Down);
 				Press(host, enumKeys.Left);
 				Assert.False(tree.Items[0].Expanded);

@@ -120,6 +120,37 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 		}
 
 		/// <summary>
+		/// A TPU key pressed and released, as the host hands it on.
+		/// </summary>
+		public static void Press(TpuExample.MainForm host, enumKeys key, int times = 1)
+		{
+			for (int i = 0; i < times; i++)
+			{
+				host.TpuKeyDown(new TpuKeyEventArgs(key));
+				host.TpuKeyChar(new TpuKeyEventArgs(key));
+				host.TpuKeyUp(new TpuKeyEventArgs(key));
+			}
+		}
+
+		public static Bitmap Draw(Control control)
+		{
+			Bitmap bitmap = new Bitmap(control.Width, control.Height);
+			control.DrawToBitmap(bitmap, new Rectangle(Point.Empty, control.Size));
+			return bitmap;
+		}
+
+		public static bool HasColour(Control control, Color colour)
+		{
+			using (Bitmap bitmap = Draw(control))
+			{
+				for (int x = 0; x < bitmap.Width; x++)
+					for (int y = 0; y < bitmap.Height; y++)
+						if (bitmap.GetPixel(x, y).ToArgb() == colour.ToArgb()) return true;
+			}
+			return false;
+		}
+
+		/// <summary>
 		/// Runs the UI thread's messages until the condition holds or five seconds pass.
 		/// </summary>
 		public static bool PumpUntil(Func<bool> condition)
