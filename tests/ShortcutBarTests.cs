@@ -64,6 +64,16 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 		}
 
 		[Fact]
+		public void RestOfAKeyWhoseCommandReplacedTheMenuDoesNotActOnTheNewMenu()
+		{
+			m_Bar.OnCommand += (menu, item) => m_Screen.LoadResources();
+			Press(enumKeys.D3);
+			Assert.Equal(new[] { "Down Sub", "Pressed Sub" }, Take());
+			Press(enumKeys.D2);
+			Assert.Equal(new[] { "Down 2", "Pressed 2" }, Take());
+		}
+
+		[Fact]
 		public void MoreKeyPagesAndWrapsWithoutCommandsAndResetReturnsToTheFirstPage()
 		{
 			Press(enumKeys.D5);

@@ -812,6 +812,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                     if (nButton + this.Offset == 0 && num != 0)
                     {
                         shortcut = this.m_ShortcutMenu.ActiveMenu;
+                        if (!this.IsPressed(shortcut, type))
+                        {
+                            return;
+                        }
                         shortcut.InSubMenu = false;
                         if (type == TpuShortcutBar.CommandType.Up)
                         {
@@ -841,7 +845,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                     }
 
                     shortcut = this.m_ShortcutMenu.ActiveMenu.GetSubItem(num3);
-                    if (shortcut == null)
+                    if (shortcut == null || !this.IsPressed(shortcut, type))
                     {
                         return;
                     }
@@ -902,6 +906,21 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 				}
 			}
 		}
+
+        /// <summary>
+        /// Down remembers its item; Pressed and Up act only for that item, so the rest of a key
+        /// whose command replaced the menu does not act on the new one.
+        /// </summary>
+        private bool IsPressed(TpuShortcutBar.TpuShortcut shortcut, TpuShortcutBar.CommandType type)
+        {
+            if (type == TpuShortcutBar.CommandType.Down)
+            {
+                this._pressedShortcut = shortcut;
+            }
+            return shortcut == this._pressedShortcut;
+        }
+
+        private TpuShortcutBar.TpuShortcut _pressedShortcut;
 
         /// <summary>
         /// Item index that would sit under the "..." slot on the current page.
