@@ -230,6 +230,15 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 				base.BackColor=value;
 			}
 		}
+
+		/// <summary>
+		/// Also raised when the BackColor inherited from the parent changes.
+		/// </summary>
+		protected override void OnBackColorChanged(EventArgs e)
+		{
+			this.m_brushBackColor = new SolidBrush(this.BackColor);
+			base.OnBackColorChanged(e);
+		}
 		
 		private SolidBrush m_brushBackColor;
 		private Bitmap m_bmpOffscreen;
@@ -336,10 +345,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 							{
 								if ((m_borderFrame&BorderFrame.Left) == BorderFrame.Left)
 								{
-									// Borders are drawn straight onto the screen Graphics rather
-									// than into the buffer, so the buffer copy below can paint
-									// over them inside the clip rectangle.
-									e.Graphics.DrawLine(m_BorderPen, rcClient.Left, rcClient.Top, rcClient.Left, rcClient.Bottom);
+									// Borders are drawn into the buffer, so the buffer copy below
+									// shows them.
+									graphics.DrawLine(m_BorderPen, rcClient.Left, rcClient.Top, rcClient.Left, rcClient.Bottom);
 									// Each border side takes one pixel off the client rectangle
 									// handed to DoDrawGraphics; for example, Left|Top on a 50x32
 									// control gives 1,1,49,31.
@@ -347,17 +355,17 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 								}
 								if ((m_borderFrame&BorderFrame.Right) == BorderFrame.Right)
 								{
-									e.Graphics.DrawLine(m_BorderPen, rcClient.Right-1, rcClient.Top, rcClient.Right-1, rcClient.Bottom);
+									graphics.DrawLine(m_BorderPen, rcClient.Right-1, rcClient.Top, rcClient.Right-1, rcClient.Bottom);
 									rcClient.Width -= 1;
 								}
 								if ((m_borderFrame&BorderFrame.Top) == BorderFrame.Top)
 								{
-									e.Graphics.DrawLine(m_BorderPen, rcClient.Left, rcClient.Top, rcClient.Right, rcClient.Top);
+									graphics.DrawLine(m_BorderPen, rcClient.Left, rcClient.Top, rcClient.Right, rcClient.Top);
 									rcClient.Y += 1; rcClient.Height -= 1;
 								}
 								if ((m_borderFrame&BorderFrame.Bottom) == BorderFrame.Bottom)
 								{
-									e.Graphics.DrawLine(m_BorderPen, rcClient.Left, rcClient.Bottom-1, rcClient.Right, rcClient.Bottom-1);
+									graphics.DrawLine(m_BorderPen, rcClient.Left, rcClient.Bottom-1, rcClient.Right, rcClient.Bottom-1);
 									rcClient.Height -= 1;
 								}
 							}

@@ -132,6 +132,15 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 			}
 		}
 
+		/// <summary>
+		/// A tap on the middle of a control of this screen, as the touch panel gives it.
+		/// </summary>
+		public void Tap(Control control)
+		{
+			Cursor.Position = control.PointToScreen(new Point(control.Width / 2, control.Height / 2));
+			InvokeOnClick(control, EventArgs.Empty);
+		}
+
 		public static Bitmap Draw(Control control)
 		{
 			Bitmap bitmap = new Bitmap(control.Width, control.Height);

@@ -55,9 +55,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             // Lets the button take keypad focus, so OnTpuKeyDown receives Enter.
             m_bTpuCanFocus = true;
 
-            // Set before the override below is in effect for callers; from here on the property
-            // setter ignores every assignment, so double buffering stays on.
-            DoubleBuffered = true;
+            // Set through the base setter; the override below ignores every assignment, so double
+            // buffering stays on.
+            base.DoubleBuffered = true;
             m_StringFormat = new StringFormat();
             m_StringFormat.Alignment = StringAlignment.Center;
             m_StringFormat.LineAlignment = StringAlignment.Center;

@@ -365,6 +365,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 
         protected override void OnClick(EventArgs e)
         {
+            base.OnClick(e);
             if (Enabled == false) return;
 
             Point mousePos = PointToClient(Control.MousePosition);

@@ -59,6 +59,13 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             }
         }
 
+        protected override void OnBackColorChanged(EventArgs e)
+        {
+            // Also follows the BackColor inherited from the parent.
+            m_BackgroundBrush = new SolidBrush(BackColor);
+            base.OnBackColorChanged(e);
+        }
+
         /// <summary>
         /// The text
         /// </summary>
@@ -80,8 +87,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         /// </summary>
         public TpuLabel()
         {
-            // This uses the BackColor inherited at construction, which may later be replaced
-            // through the setter.
+            // This uses the BackColor inherited at construction; OnBackColorChanged replaces it.
             m_BackgroundBrush = new SolidBrush(BackColor);
 
             m_bTpuCanFocus = false;

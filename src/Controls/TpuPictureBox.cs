@@ -71,6 +71,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             set
             {
                 this.m_Scale = value;
+                this.Invalidate();
             }
         }
 
@@ -78,6 +79,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         {
             this.m_ScaleSize.Width = width;
             this.m_ScaleSize.Height = height;
+            this.Invalidate();
         }
 
         public ImageList ImageListOverlays

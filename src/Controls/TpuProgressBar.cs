@@ -40,6 +40,7 @@ public class TpuProgressBar : TpuControlBase
 		set
 		{
 			bShowValue = value;
+			Invalidate();
 		}
 	}
 

@@ -59,9 +59,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			set
 			{
 				m_Color = value;
-				// A new Pen is made on each assignment. The setter does not call Invalidate, so a
-				// new colour shows on the next repaint.
+				// A new Pen is made on each assignment.
 				m_Pen = new Pen(m_Color);
+				Invalidate();
 			}
 		}
 		//

@@ -91,7 +91,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			case DRAVEVIO.Robotics.Paint.TPU.enumKeys.Left:
 				if (this.m_Value > this.m_Minimum)
 				{
-					this.m_Value--;
+					this.Value--;
                     if (this.OnValueChangedEvent != null)
 						this.OnValueChangedEvent(this, this.m_Value);
 				}
@@ -99,7 +99,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			case DRAVEVIO.Robotics.Paint.TPU.enumKeys.Right:
 				if (this.m_Value < this.m_Maximum)
 				{
-					this.m_Value++;
+					this.Value++;
                     if (this.OnValueChangedEvent != null)
 						this.OnValueChangedEvent(this, this.m_Value);
 				}
@@ -130,9 +130,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			// gives (176 - 6) / 10 = 17 px per step.
 			double num = (double)((rect.Width - rectImage.Width / 2) / this.m_Delta);
 			rectImage.Y = rect.Y - rectImage.Height / 2;
-			// The position uses Value with no Minimum offset, so the thumb and ticks line up only
-			// when Minimum is 0.
-			rectImage.X = (int)((double)this.m_Value * num) + rectImage.Width;
+			// Positions count from Minimum, so the thumb lines up with its tick.
+			rectImage.X = (int)((double)(this.m_Value - this.m_Minimum) * num) + rectImage.Width;
 			Point[] points = new Point[6];
 			points[0].X = rectImage.Left;
 			points[0].Y = rectImage.Top;
@@ -149,7 +148,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			graphics.DrawPolygon(GdiProxy.GrayPen, points);
 			for (int i = this.m_Minimum; i <= this.m_Maximum; i++)
 			{
-				graphics.DrawLine(GdiProxy.BlackPen, (int)((double)i * num) + this.m_Spacing + rectImage.Width / 2, base.ClientRectangle.Bottom - 4, (int)((double)i * num) + this.m_Spacing + rectImage.Width / 2, base.ClientRectangle.Bottom - 7);
+				graphics.DrawLine(GdiProxy.BlackPen, (int)((double)(i - this.m_Minimum) * num) + this.m_Spacing + rectImage.Width / 2, base.ClientRectangle.Bottom - 4, (int)((double)(i - this.m_Minimum) * num) + this.m_Spacing + rectImage.Width / 2, base.ClientRectangle.Bottom - 7);
 			}
 		}
 	}

@@ -13,11 +13,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Skin
 		public string Name{get{return m_strName;}}
 
 		/// <summary>
-		/// Width in pixels of the focus-lock frame; DrawFocusBorder shrinks the rectangle by this
-		/// on every side, so 3 removes 6 pixels from width and height.
+		/// Width in pixels of the focus-lock frame, read from the Controls section; DrawFocusBorder
+		/// shrinks the rectangle by this on every side, so 3 removes 6 pixels from width and height.
 		/// </summary>
-		int m_nLockBorderWidth = 3;
-		public int LockBorderWidth{get{return m_nLockBorderWidth;}}
+		public int LockBorderWidth{get{return m_Controls.LockBorderWidth;}}
 
 		public Form m_Form;
 		public Form Form{get{return m_Form;}}
@@ -35,10 +34,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Skin
 			// Without a Name attribute the name stays null, including for the default skin.
 			if (xmlElement.HasAttribute("Name")) m_strName = xmlElement.Attributes["Name"].Value;
 
-			// A missing "Colors/Form" node passes null to Form and replaces the default section
-			// built by this().
-			m_Form = new Form(xmlElement.SelectSingleNode("Colors/Form") as XmlElement);
-			m_Controls = new Controls(xmlElement.SelectSingleNode("Colors/Controls") as XmlElement);
+			// A missing "Colors/Form" or "Colors/Controls" node keeps the default section built by
+			// this().
+			if (xmlElement.SelectSingleNode("Colors/Form") is XmlElement form) m_Form = new Form(form);
+			if (xmlElement.SelectSingleNode("Colors/Controls") is XmlElement controls) m_Controls = new Controls(controls);
 		}
 		public Skin() { 
 			FocusLockBorderActive		= new SolidBrush(Color.Orange); 
@@ -63,7 +62,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Skin
 		"\t\t<Skin Name=\"Default\">" +
 			"\t\t\t<Colors>" +
 				"\t\t\t\t<Form BackColor=\"#ffffff\" />" +
-				"\t\t\t\t<Controls BackColor=\"#ffffff\" Text=\"#000000\" ScrollBar=\"#d3d3d3\" Desktop=\"#f5f5f5\" BackColorDisabled=\"#e8e8e8\" TextSelectionBackground=\"#d3d3d3\">" +
+				"\t\t\t\t<Controls LockBorderWidth=\"3\" BackColor=\"#ffffff\" Text=\"#000000\" ScrollBar=\"#d3d3d3\" Desktop=\"#f5f5f5\" BackColorDisabled=\"#e8e8e8\" TextSelectionBackground=\"#d3d3d3\">" +
 					"\t\t\t\t\t<Cursor Focused=\"true\" Selected=\"false\" BackColor=\"#ffd700\" TextColor=\"#000000\"/>" +
 					"\t\t\t\t\t<Cursor Focused=\"true\" Selected=\"true\" BackColor=\"#ffa500\" TextColor=\"#000000\"/>" +
 					"\t\t\t\t\t<Cursor Focused=\"false\" Selected=\"false\" BackColor=\"#f0f0f0\" TextColor=\"#000000\"/>" +
