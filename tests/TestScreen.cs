@@ -104,6 +104,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 			QueueJob2((value1, value2) => job(value1, value2), user1, user2);
 		}
 
+		public DRAVEVIO.Robotics.Paint.Resources.Resources Texts { get { return Resources; } }
+
 		public void Background(Image image)
 		{
 			SetBackground(image);
@@ -157,6 +159,14 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 						if (bitmap.GetPixel(x, y).ToArgb() == colour.ToArgb()) return true;
 			}
 			return false;
+		}
+
+		public static bool Same(Bitmap a, Bitmap b)
+		{
+			for (int x = 0; x < a.Width; x++)
+				for (int y = 0; y < a.Height; y++)
+					if (a.GetPixel(x, y) != b.GetPixel(x, y)) return false;
+			return true;
 		}
 
 		/// <summary>

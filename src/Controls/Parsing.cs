@@ -155,8 +155,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         {
             String news = s;
 
-            // Entities are decoded into literal characters. Run this after the tag-stripping
-            // passes, or a decoded "<" would be read as markup.
+            // Entities are decoded into literal characters. Run this on the parsed text runs, or a
+            // decoded "<" would be read as markup.
             news = RegExReplace(news, " ", "&nbsp;");
             news = RegExReplace(news, ">", "&gt;");
             news = RegExReplace(news, "<", "&lt;");
@@ -237,13 +237,13 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         private void CollectRenderingBlocks(TextBlock root, Rendering RenderingBlocks)
         {
             int previous = 0;
-            // Only the text after the last child gets this size. Text before a child is added with
-            // -1.
-            int FontSize = GetFontSize(root.Tag, root.Params);
+            // The text before each child and after the last one gets this size.
+            int FontSize = GetFontSize(root);
             foreach(TextBlock c in root.m_ChildNodes)
             {
+                RenderingBlocks.AddText(ReplaceEncoding(root.Text.Substring(previous, c.Index - previous)), FontSize);
                 // Tables, rows, cells and lists are each rendered to their own bitmap. Their raw
-                // text is skipped by moving previous past them, so no text is emitted before them.
+                // text is skipped by moving previous past them.
                 if (c.Tag.Equals("table"))
                 {
                     previous = c.Index + c.Length;
@@ -271,7 +271,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                 }
                 else
                 {
-                    RenderingBlocks.AddText(root.Text.Substring(previous, c.Index - previous), -1);
                     previous = c.Index + c.Length;
                     CollectRenderingBlocks(c, RenderingBlocks);
                 }
@@ -282,7 +281,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             }
             // Trailing text, or all of Text when there are no children, is added with this
             // element's size.
-            RenderingBlocks.AddText(root.Text.Substring(previous), FontSize);
+            RenderingBlocks.AddText(ReplaceEncoding(root.Text.Substring(previous)), FontSize);
             // Paragraphs and h1 to h3 end with a break so the next block starts on a new line.
             if(root.Tag.Equals("p"))
                 RenderingBlocks.AddBreak();
@@ -368,7 +367,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             {
                 cellWidth = CellRenderingBlocks.RenderingWidth;
             }
-           
+            CellRenderingBlocks.RenderingWidth = cellWidth;
             CollectRenderingBlocks(root, CellRenderingBlocks);
             // One pixel is taken off so the row's border rectangle does not clip the cell content.
             Rectangle rcCell = new Rectangle(0, 0, cellWidth-1, int.MaxValue);
@@ -412,9 +411,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             {
                 Columns++;
             }
-            // The row width is split evenly across its td count. A row with no td gives a zero
-            // divisor and throws.
-            RowRenderingBlocks.RenderingWidth = RenderingBlocks.RenderingWidth / Columns;
+            // The row width is split evenly across its td count; a row with no td keeps it whole.
+            RowRenderingBlocks.RenderingWidth = RenderingBlocks.RenderingWidth / Math.Max(Columns, 1);
             CollectRenderingBlocks(root, RowRenderingBlocks);
             // The width is restored after collecting, so the measure and the bitmap use the full
             // row width while the cells used their share.
@@ -486,15 +484,14 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         /// <summary>
         /// Calculates the font size of some html tags, some are not linear and therfore arbitrary chosen.
         /// </summary>
-        /// <param name="Tag">The html tag</param>
-        /// <param name="Parameters">Extra parameters within the tag</param>
+        /// <param name="block">The html element; one without a size of its own takes its parent's</param>
         /// <returns>The fontsize</returns>
-        private int GetFontSize(String Tag, String Parameters)
+        private int GetFontSize(TextBlock block)
         {
-            
+            String Tag = block.Tag, Parameters = block.Params;
             try
             {
-                // An unparsable size throws and is caught, giving the default 3.
+                // An unparsable size throws and is caught, giving the parent's size (3 at the root).
                 if (Tag == "font")
                 {
                     String s = Regex.Match(Parameters, "(size[\\s]*=[^0-9]*)([0-9]+)", RegexOptions.IgnoreCase | RegexOptions.Singleline).Groups[2].Value;
@@ -517,7 +514,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             catch
             {
             }
-            return 3;
+            return block.Parent == null ? 3 : GetFontSize(block.Parent);
         }
 
         /// <summary>
@@ -586,8 +583,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                         blocksWidth += rc.Width;
                 }
                 while (NumberOfLines < RenderingBlocks.Count && RenderingBlocks[NumberOfLines].NewLine == false && (RenderingBlocks[NumberOfLines].m_Bitmap == null || blocksWidth + RenderingBlocks[NumberOfLines].m_Bitmap.Width < rc.Width || RenderingBlocks[NumberOfLines].Floating == false));
-                if (NumberOfLines < RenderingBlocks.Count)
-                    RenderingBlocks[NumberOfLines].NewLine = false;
 
 
                 maxLines = 0;

@@ -49,7 +49,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			m_rc=rc;
 			m_Width=rc.Width;
 			m_RenderingBlocks = new List<RenderingBlock>();
-			SetFont("Arial");
+			// Arial only until a font is set, so the nested renderings of tables and lists keep the
+			// page's font.
+			if (m_FontName==null) SetFont("Arial");
 		}
 
 		public void SetFont(string name)

@@ -120,7 +120,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 					m_ModifiedHtml=m_Parse.RemoveHead(m_ModifiedHtml);
 					m_ModifiedHtml=m_Parse.RemoveMultippleSpace(m_ModifiedHtml);
 					m_ModifiedHtml=m_Parse.ReplaceLineBreak(m_ModifiedHtml);
-					m_ModifiedHtml=m_Parse.ReplaceEncoding(m_ModifiedHtml);
 					m_ModifiedHtml=m_Parse.ModifyImgTags(m_ModifiedHtml);
 					m_Parse.ParseHtml(m_ModifiedHtml);
 
@@ -142,9 +141,15 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 					else
 						ScrollBars = enumScrollBars.Vertical;
 
-					// A new page always starts at the top.
+					// A new page always starts at the top, laid out beside the scrollbar as the
+					// key re-render does.
 					if (ScrollBarV!=null)
+					{
 						ScrollBarV.Position=0;
+						rc.Width-=ScrollBarV.Width;
+						g.Clear(m_Parse.BackColor);
+						m_Height=m_Parse.RenderHtml(g,rc,0,m_Path,m_Fileservices);
+					}
 					UpdateScrollbars();
 					Invalidate();
 				}
@@ -246,8 +251,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 					return base.OnTpuKeyDown(tpuKey);
 			}
 			Rectangle rc = ClientRectangle;
-			// Scrolled output is narrowed by the scrollbar width, which the first render in the
-			// Html setter does not do.
+			// Scrolled output keeps the spacing and is narrowed by the scrollbar width, as in the
+			// Html setter.
+			rc.Inflate(-m_Spacing,-m_Spacing);
 			if (ScrollBarV!=null) rc.Width-=ScrollBarV.Width;
 			if ((ScrollBarV!=null) && (ScrollBarV.Position<0))
 				ScrollBarV.Position=0;

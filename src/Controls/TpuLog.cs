@@ -112,6 +112,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                         this.m_lstItems.RemoveAt(0);
                     }
                 }
+                // With History the oldest lines go once more than LogSize are kept.
+                while (this.m_lstItems.Count > this.m_LogSize)
+                {
+                    this.m_lstItems.RemoveAt(0);
+                }
             }
             // Runs outside the lock; it scrolls so the newest line is the last visible one, e.g.
             // 10 items and 6 visible give offset 4.
@@ -123,12 +128,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         }
 
         /// <summary>
-        /// Up and Down are consumed even when already at the top or bottom, so they never reach
-        /// other handlers while History is on.
+        /// Up and Down are consumed on key-down, before the window moves the focus with them, even
+        /// when already at the top or bottom, so they never reach other handlers while History is on.
         /// </summary>
-        public override bool OnTpuKeyChar(TpuKeyEventArgs tpuKey)
+        public override bool OnTpuKeyDown(TpuKeyEventArgs tpuKey)
         {
-            if (base.OnTpuKeyChar(tpuKey))
+            if (base.OnTpuKeyDown(tpuKey))
             {
                 return true;
             }

@@ -485,7 +485,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                 }
             }
 
-            protected System.Collections.Generic.List<Validator> m_lstValidators;
+            protected System.Collections.Generic.List<Validator> m_lstValidators = new System.Collections.Generic.List<Validator>();
 
             public class Validator
             {

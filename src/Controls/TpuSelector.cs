@@ -54,11 +54,14 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			get { return m_strValue; }
 			set
 			{
-				// Null or empty values are ignored, so Length stays at least 1. m_nPosition is not
-				// clamped, so a shorter value can leave it past the end.
+				// Null or empty values are ignored, so Length stays at least 1. A shorter value moves
+				// m_nPosition to its last cell.
 				if (value == null || value.Length < 1)
 					return;
 				m_strValue = value;
+				if (m_nPosition >= Length)
+					m_nPosition = Length - 1;
+				Invalidate();
 				FireValueChanged();
 			}
 		}
