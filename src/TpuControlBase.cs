@@ -224,15 +224,14 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 			}
 			set
 			{
-				// The cached fill brush is rebuilt on each change so painting uses the current
-				// BackColor.
-				this.m_brushBackColor = new SolidBrush(value);
+				// OnBackColorChanged rebuilds the cached fill brush.
 				base.BackColor=value;
 			}
 		}
 
 		/// <summary>
-		/// Also raised when the BackColor inherited from the parent changes.
+		/// The cached fill brush is rebuilt on each change, also of the BackColor inherited from
+		/// the parent, so painting uses the current BackColor.
 		/// </summary>
 		protected override void OnBackColorChanged(EventArgs e)
 		{
@@ -341,34 +340,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 
 						try
 						{
-							if (m_borderFrame != BorderFrame.None)
-							{
-								if ((m_borderFrame&BorderFrame.Left) == BorderFrame.Left)
-								{
-									// Borders are drawn into the buffer, so the buffer copy below
-									// shows them.
-									graphics.DrawLine(m_BorderPen, rcClient.Left, rcClient.Top, rcClient.Left, rcClient.Bottom);
-									// Each border side takes one pixel off the client rectangle
-									// handed to DoDrawGraphics; for example, Left|Top on a 50x32
-									// control gives 1,1,49,31.
-									rcClient.X += 1; rcClient.Width -= 1;
-								}
-								if ((m_borderFrame&BorderFrame.Right) == BorderFrame.Right)
-								{
-									graphics.DrawLine(m_BorderPen, rcClient.Right-1, rcClient.Top, rcClient.Right-1, rcClient.Bottom);
-									rcClient.Width -= 1;
-								}
-								if ((m_borderFrame&BorderFrame.Top) == BorderFrame.Top)
-								{
-									graphics.DrawLine(m_BorderPen, rcClient.Left, rcClient.Top, rcClient.Right, rcClient.Top);
-									rcClient.Y += 1; rcClient.Height -= 1;
-								}
-								if ((m_borderFrame&BorderFrame.Bottom) == BorderFrame.Bottom)
-								{
-									graphics.DrawLine(m_BorderPen, rcClient.Left, rcClient.Bottom-1, rcClient.Right, rcClient.Bottom-1);
-									rcClient.Height -= 1;
-								}
-							}
+							// Borders are drawn into the buffer, so the buffer copy below shows them.
+							DrawBorderFrame(graphics, ref rcClient);
 							DoDrawGraphics(new DrawEventArgs(graphics, e.ClipRectangle), rcClient);
 						}
 						catch(Exception ex)
@@ -397,29 +370,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 
 				try
 				{
-					if (m_borderFrame != BorderFrame.None)
-					{
-						if ((m_borderFrame&BorderFrame.Left) != 0)
-						{
-							e.Graphics.DrawLine(m_BorderPen, rcClient.Left, rcClient.Top, rcClient.Left, rcClient.Bottom);
-							rcClient.X += 1; rcClient.Width -= 1;
-						}
-						if ((m_borderFrame&BorderFrame.Right) != 0)
-						{
-							e.Graphics.DrawLine(m_BorderPen, rcClient.Right-1, rcClient.Top, rcClient.Right-1, rcClient.Bottom);
-							rcClient.Width -= 1;
-						}
-						if ((m_borderFrame&BorderFrame.Top) != 0)
-						{
-							e.Graphics.DrawLine(m_BorderPen, rcClient.Left, rcClient.Top, rcClient.Right, rcClient.Top);
-							rcClient.Y += 1; rcClient.Height -= 1;
-						}
-						if ((m_borderFrame&BorderFrame.Bottom) != 0)
-						{
-							e.Graphics.DrawLine(m_BorderPen, rcClient.Left, rcClient.Bottom-1, rcClient.Right, rcClient.Bottom-1);
-							rcClient.Height -= 1;
-						}
-					}
+					DrawBorderFrame(e.Graphics, ref rcClient);
 					DoDrawGraphics(new DrawEventArgs(e.Graphics, e.ClipRectangle), rcClient);
 				}
 				catch(Exception ex)
@@ -481,6 +432,39 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 		}
 		private Pen m_BorderPen;
 		public virtual Pen BorderPen { get { return m_BorderPen; } set { m_BorderPen = value; } }
+
+		/// <summary>
+		/// Draws the BorderFrame sides and takes them off rcClient.
+		/// </summary>
+		private void DrawBorderFrame(Graphics graphics, ref Rectangle rcClient)
+		{
+			if (m_borderFrame != BorderFrame.None)
+			{
+				if ((m_borderFrame&BorderFrame.Left) == BorderFrame.Left)
+				{
+					graphics.DrawLine(m_BorderPen, rcClient.Left, rcClient.Top, rcClient.Left, rcClient.Bottom);
+					// Each border side takes one pixel off the client rectangle
+					// handed to DoDrawGraphics; for example, Left|Top on a 50x32
+					// control gives 1,1,49,31.
+					rcClient.X += 1; rcClient.Width -= 1;
+				}
+				if ((m_borderFrame&BorderFrame.Right) == BorderFrame.Right)
+				{
+					graphics.DrawLine(m_BorderPen, rcClient.Right-1, rcClient.Top, rcClient.Right-1, rcClient.Bottom);
+					rcClient.Width -= 1;
+				}
+				if ((m_borderFrame&BorderFrame.Top) == BorderFrame.Top)
+				{
+					graphics.DrawLine(m_BorderPen, rcClient.Left, rcClient.Top, rcClient.Right, rcClient.Top);
+					rcClient.Y += 1; rcClient.Height -= 1;
+				}
+				if ((m_borderFrame&BorderFrame.Bottom) == BorderFrame.Bottom)
+				{
+					graphics.DrawLine(m_BorderPen, rcClient.Left, rcClient.Bottom-1, rcClient.Right, rcClient.Bottom-1);
+					rcClient.Height -= 1;
+				}
+			}
+		}
 
 		/// <summary>
 		/// Override to draw content; rcClient has already been reduced by the border lines.

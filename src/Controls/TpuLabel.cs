@@ -53,9 +53,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             get { return base.BackColor; }
             set
             {
+                // OnBackColorChanged creates the new brush. The previous one is not disposed.
                 base.BackColor = value;
-                // Each assignment creates a new brush. The previous one is not disposed.
-                m_BackgroundBrush = new SolidBrush(value);
             }
         }
 
