@@ -17,18 +17,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 	/// </summary>
 	public class GridTests
 	{
-		private class ClickableGrid : TpuGrid
+		private static TpuGrid Grid(int columns, int rows, int tabIndex)
 		{
-			public void Tap(Point point)
-			{
-				System.Windows.Forms.Cursor.Position = PointToScreen(point);
-				OnClick(EventArgs.Empty);
-			}
-		}
-
-		private static ClickableGrid Grid(int columns, int rows, int tabIndex)
-		{
-			ClickableGrid grid = new ClickableGrid();
+			TpuGrid grid = new TpuGrid();
 			grid.Bounds = new Rectangle(0, 0, 200, 100);
 			grid.TabIndex = tabIndex;
 			grid.SetSize(columns, rows);
@@ -106,16 +97,17 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 		[Fact]
 		public void ClickSelectsTheRowUnderItWhenScrolled()
 		{
-			ClickableGrid grid = Grid(2, 30, 1);
-			using (MainForm host = new MainForm(new TestScreen(grid)))
+			TpuGrid grid = Grid(2, 30, 1);
+			TestScreen screen = new TestScreen(grid);
+			using (MainForm host = new MainForm(screen))
 			{
 				host.Show();
 				Press(host, enumKeys.Down, 20);
 				int offset = grid.ViewOffset.Y;
 				Assert.True(offset > 0);
-				grid.Tap(new Point(10, grid.RowHeight * 2 + 3));
+				screen.Tap(grid, new Point(10, grid.RowHeight * 2 + 3));
 				Assert.Equal(offset + 2, grid.Row);
-				grid.Tap(new Point(10, 3));
+				screen.Tap(grid, new Point(10, 3));
 				Assert.Equal(offset + 2, grid.Row);
 			}
 		}
@@ -129,12 +121,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 					Grid grid = (Grid)typeof(TpuListView).GetField("_grid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);
 					return grid.FirstVisibleIndex;
 				}
-			}
-
-			public void Tap(Point point)
-			{
-				System.Windows.Forms.Cursor.Position = PointToScreen(point);
-				OnClick(EventArgs.Empty);
 			}
 		}
 
@@ -156,7 +142,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 			ClickableListView list = ListView(60);
 			int entered = 0;
 			list.OnEnter += () => entered++;
-			using (MainForm host = new MainForm(new TestScreen(list)))
+			TestScreen screen = new TestScreen(list);
+			using (MainForm host = new MainForm(screen))
 			{
 				host.Show();
 				Draw(list).Dispose();
@@ -165,7 +152,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 				Press(host, enumKeys.Down, 12);
 				Draw(list).Dispose();
 				Assert.True(list.FirstVisibleIndex > 0);
-				list.Tap(new Point(3, 5));
+				screen.Tap(list, new Point(3, 5));
 				Assert.Equal(list.FirstVisibleIndex, list.Cursor);
 				Press(host, enumKeys.Enter);
 				Assert.Equal(1, entered);

@@ -219,14 +219,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 			}
 		}
 
-		private class TappableListBox : TpuListBox
-		{
-			public void Tap()
-			{
-				OnClick(EventArgs.Empty);
-			}
-		}
-
 		[Fact]
 		public void ListBoxStepsWithLeftAndRightAndRaisesOnEnter()
 		{
@@ -272,11 +264,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 		public void TapGivesTheListBoxTpuFocus()
 		{
 			KeyControl first = new KeyControl(1, false);
-			TappableListBox list = new TappableListBox();
+			TpuListBox list = new TpuListBox();
 			list.TabIndex = 2;
-			using (MainForm host = new MainForm(new TestScreen(first, list)))
+			TestScreen screen = new TestScreen(first, list);
+			using (MainForm host = new MainForm(screen))
 			{
-				list.Tap();
+				screen.Tap(list);
 				Assert.True(list.TpuFocused);
 				Assert.False(first.TpuFocused);
 			}

@@ -135,11 +135,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 		}
 
 		/// <summary>
-		/// A tap on the middle of a control of this screen, as the touch panel gives it.
+		/// A tap on a control of this screen, at the point or else in its middle, as the touch
+		/// panel gives it.
 		/// </summary>
-		public void Tap(Control control)
+		public void Tap(Control control, Point? point = null)
 		{
-			Cursor.Position = control.PointToScreen(new Point(control.Width / 2, control.Height / 2));
+			Cursor.Position = control.PointToScreen(point ?? new Point(control.Width / 2, control.Height / 2));
 			InvokeOnClick(control, EventArgs.Empty);
 		}
 
