@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.Windows.Forms;
 using TpuExample;
 using Xunit;
@@ -151,6 +152,38 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 				Assert.False(selector.RequestChange(ref value, ref index));
 				Assert.Equal("", host.Status);
 				Assert.False(new ValidationRange(0, 2).Validate("x"));
+			}
+		}
+
+		[Fact]
+		public void PadEditRepaintsATextSetFromCode()
+		{
+			TpuPadEdit pad = new TpuPadEdit { Bounds = new Rectangle(10, 10, 200, 30), TabIndex = 1 };
+			using (MainForm host = new MainForm(new TestScreen(pad)))
+			{
+				host.Show();
+				int invalidated = 0;
+				pad.Invalidated += (sender, e) => invalidated++;
+				pad.Text = "12";
+				Assert.Equal(1, invalidated);
+			}
+		}
+
+		[Fact]
+		public void PadEditShowsTheEndOfALongTextBetweenItsArrows()
+		{
+			TpuPadEdit pad = new TpuPadEdit { Bounds = new Rectangle(10, 10, 260, 30), TabIndex = 1, SelectionArrows = true };
+			using (MainForm host = new MainForm(new TestScreen(pad)))
+			{
+				host.Show();
+				Rectangle arrow = new Rectangle(230, 0, 30, 30);
+				Bitmap empty = Draw(pad).Clone(arrow, PixelFormat.Format32bppArgb);
+				pad.Text = new string('1', 30) + "2";
+				pad.CursorMove(TpuPadEdit.CursorMoveDirection.End);
+				Bitmap two = Draw(pad);
+				Assert.True(Same(empty, two.Clone(arrow, PixelFormat.Format32bppArgb)));
+				pad.Text = new string('1', 30) + "3";
+				Assert.False(Same(two, Draw(pad)));
 			}
 		}
 	}

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using DRAVEVIO.Robotics.Paint.IO.FileServices;
 using TpuExample;
 using Xunit;
@@ -118,6 +119,48 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 
 				Assert.NotEqual(Rectangle.Empty, Ink(Page(viewer, "<table border=\"1\"><tr> no cells </tr></table><p>after</p>")));
 				Assert.True(Ink(Page(viewer, "&lt;b&gt;x&lt;/b&gt;")).Width > 3 * Ink(Page(viewer, "x")).Width);
+			});
+		}
+
+		[Fact]
+		public void WordsBesideAnInlineTagKeepTheirSpacesAndBlankRunsDrawNothing()
+		{
+			Show((host, viewer) =>
+			{
+				Assert.True(Ink(Page(viewer, "Spray <b>DOOR</b> now")).Width > Ink(Page(viewer, "Spray<b>DOOR</b>now")).Width + 4);
+				Assert.True(Same(Page(viewer, "<ul><li>a</li></ul>"), Page(viewer, "<ul> <li>a</li> </ul>")));
+			});
+		}
+
+		private static void ShowLongPage(Action<MainForm, TpuHtmlViewer> job)
+		{
+			Show((host, viewer) =>
+			{
+				viewer.Html = string.Concat(Enumerable.Range(0, 200).Select(line => "<p>Line " + line + "</p>"));
+				job(host, viewer);
+			});
+		}
+
+		[Fact]
+		public void DownStopsWhereThePageEndsAtTheBottomOfTheView()
+		{
+			ShowLongPage((host, viewer) =>
+			{
+				Press(host, enumKeys.Right, 200);
+				Assert.Equal(viewer.ScrollBarV.Max - viewer.ClientRectangle.Height, viewer.ScrollBarV.Position);
+				Assert.True(Ink(Draw(viewer)).Bottom > viewer.ClientRectangle.Height - 30);
+			});
+		}
+
+		[Fact]
+		public void KeysOnALongPageStepNoFurtherThanTheView()
+		{
+			ShowLongPage((host, viewer) =>
+			{
+				Press(host, enumKeys.Down);
+				Assert.InRange(viewer.ScrollBarV.Position, 1, viewer.ClientRectangle.Height / 2);
+				Press(host, enumKeys.Right);
+				Assert.InRange(viewer.ScrollBarV.Position, 1, viewer.ClientRectangle.Height * 3 / 2);
 			});
 		}
 	}

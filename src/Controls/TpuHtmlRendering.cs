@@ -41,6 +41,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 		private static System.Drawing.Font m_Size3Font;
 		private static System.Drawing.Font m_Size4Font;
 		private static System.Drawing.Font m_Size5Font;
+		private static readonly StringFormat m_MeasureFormat = new StringFormat(StringFormat.GenericDefault) { FormatFlags = StringFormatFlags.MeasureTrailingSpaces };
 
 		public Rendering(System.Drawing.Graphics graphics, System.Drawing.Rectangle rc, DRAVEVIO.Robotics.Paint.IO.FileServices.FileServices Fileservices)
 		{
@@ -205,7 +206,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 
 		public void AddText(string Text, int FontSize)
 		{
-			string text = Text.TrimStart(' ');
+			// A run keeps its leading space after an inline block (a text run or an image) that
+			// does not fill the line, so words of neighbouring runs stay apart; a run of spaces
+			// alone draws nothing.
+			RenderingBlock last = Count > 0 ? this[Count - 1] : null;
+			string text = (last != null && last.m_Bitmap != null && last.m_Bitmap.Width < m_rc.Width && Text.Trim(' ').Length > 0) ? Text : Text.TrimStart(' ');
 			string rest = "";
 			// Any size outside 1 to 5 falls back to the size 2 font (8 point).
 			Font font=m_Size2Font;
@@ -231,7 +236,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			}
 			while (text.Length > 0)
 			{
-				SizeF sizef = m_Graphics.MeasureString(text.Replace('\n', ' ').TrimStart(' '), font);
+				// Trailing spaces are measured, so the next run starts one space further on.
+				SizeF sizef = m_Graphics.MeasureString(text.IndexOf('\n') == 0 ? text.Replace('\n', ' ').TrimStart(' ') : text, font, PointF.Empty, m_MeasureFormat);
 				// Zero sizes are raised to 1 because a Bitmap cannot be created with a zero
 				// dimension.
 				if (sizef.Height == 0) sizef.Height = 1;
@@ -249,9 +255,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 				{
 					if (sizef.Width > m_rc.Width)
 					{
-						// Text that is too wide is cut at its last space. With no space, one
-						// character at a time moves to rest until the text fits.
-						idx = text.LastIndexOf(' ');
+						// Text that is too wide is cut at its last space, after a leading space
+						// that is cut first on its own to stay on the line before. With no space,
+						// one character at a time moves to rest until the text fits.
+						idx = text[0] == ' ' ? 1 : text.LastIndexOf(' ');
 					if (idx>=0)
 					{
 						rest=text.Substring(idx)+rest;

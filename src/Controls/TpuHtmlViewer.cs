@@ -224,10 +224,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 
 		public override bool OnTpuKeyDown(TpuKeyEventArgs tpuKey)
 		{
-			// Steps scale with the page height and not the view height. With a 600 pixel page, Up
-			// and Down move 100 and Left and Right move 200.
-			int verticalKeyStep = m_Height/6;
-			int verticalPageStep = m_Height/3;
+			// Steps scale with the page height, but no step skips text: Up and Down move at most
+			// half the view and Left and Right at most the view. With a 600 pixel page in a 400
+			// pixel view, Up and Down move 100 and Left and Right move 200.
+			int verticalKeyStep = Math.Min(m_Height/6, ClientRectangle.Height/2);
+			int verticalPageStep = Math.Min(m_Height/3, ClientRectangle.Height);
 			switch (tpuKey.KeyData)
 			{
 				case enumKeys.Up:
@@ -255,12 +256,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			// Html setter.
 			rc.Inflate(-m_Spacing,-m_Spacing);
 			if (ScrollBarV!=null) rc.Width-=ScrollBarV.Width;
+			// Position is clamped to 0..m_Height less the view height, where the page's end is at
+			// the bottom of the view.
+			if ((ScrollBarV!=null)&&(ScrollBarV.Position>m_Height-ClientRectangle.Height))
+				ScrollBarV.Position=m_Height-ClientRectangle.Height;
 			if ((ScrollBarV!=null) && (ScrollBarV.Position<0))
 				ScrollBarV.Position=0;
-			// Position is clamped to 0..m_Height, not m_Height minus the view height, so the page
-			// can scroll until it is blank.
-			if ((ScrollBarV!=null)&&(ScrollBarV.Position>m_Height))
-				ScrollBarV.Position=m_Height;
 
 			if ((m_bmpOffscreenHtml!=null)&&(m_Parse!=null))
 			{

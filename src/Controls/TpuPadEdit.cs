@@ -87,8 +87,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         /// </summary>
         private void CheckOffset()
         {
-            // Number of whole characters that fit across the control width.
-            var w = Width / m_sizeCharacter.Width;
+            // Number of whole characters that fit in the text area: the width less the frame, the
+            // left padding and the two arrow squares when they are shown (see DoDrawGraphics).
+            var w = (Width - 3 - (m_sizeCharacter.Width >> 2) - (SelectionArrows ? (Height - 1) << 1 : 0)) / m_sizeCharacter.Width;
             if (Cursor > m_Offset + w) m_Offset = Cursor - w;
             else m_Offset = Cursor - w + 1;
             if (m_Offset >= Text.Length) m_Offset = Text.Length - 1;
@@ -241,7 +242,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                 int num3 = m_sizeCharacter.Width >> 2;
                 layoutRectangle = rcClient;
                 layoutRectangle.X += num3;
-                layoutRectangle.Width = (this.Text.Length * m_sizeCharacter.Width) + (num3 << 1);
+                // As wide as the text, but no wider than the text area.
+                layoutRectangle.Width = Math.Min((this.Text.Length * m_sizeCharacter.Width) + (num3 << 1), rcClient.Width - num3);
                 CheckOffset();
                 string text = Text.Substring(this.m_Offset);
                 // The selection highlight is drawn while the pad is active and the cursor lies
@@ -409,11 +411,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         }
 
         /// <summary>
-        /// Keeps Cursor no greater than Text.Length when Text is changed from outside.
+        /// Keeps Cursor no greater than Text.Length when Text is changed from outside, and repaints.
         /// </summary>
         protected override void OnTextChanged(EventArgs e)
         {
             base.OnTextChanged(e);
+            this.Invalidate();
             if (this.Text == null)
             {
                 this.Cursor = -1;
