@@ -236,6 +236,50 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 		}
 
 		[Fact]
+		public void IconsOnTheFirstPaintAreLaidOutAsATapFindsThem()
+		{
+			TpuListView list = ListView(14);
+			list.Size = new Size(400, 200);
+			foreach (Color colour in new[] { Color.Blue, Color.Red })
+			{
+				Bitmap icon = new Bitmap(16, 16);
+				using (Graphics graphics = Graphics.FromImage(icon)) graphics.Clear(colour);
+				list.ImageList.Images.Add(icon);
+			}
+			foreach (TpuListViewItem item in list.Items) item.ImageIndex = item.Text == "Item 5" ? 1 : 0;
+			TestScreen screen = new TestScreen(list);
+			using (MainForm host = new MainForm(screen))
+			{
+				host.Show();
+				Point red = Point.Empty;
+				using (Bitmap bitmap = Draw(list))
+					for (int x = 0; x < bitmap.Width; x++)
+						for (int y = 0; y < bitmap.Height; y++)
+							if (bitmap.GetPixel(x, y).ToArgb() == Color.Red.ToArgb()) red = new Point(x, y);
+				screen.Tap(list, red);
+				Assert.Equal(5, list.Cursor);
+			}
+		}
+
+		[Fact]
+		public void ListViewNarrowerThanItsLongestItemShowsOneColumnAndMovesDown()
+		{
+			TpuListView list = ListView(6);
+			list.ViewMode = TpuListView.ViewModes.List;
+			list.Size = new Size(190, 80);
+			list.Items.Insert(0, new TpuListViewItem("A name that is far wider than the list view"));
+			list.FinishedLoading();
+			using (MainForm host = new MainForm(new TestScreen(list)))
+			{
+				host.Show();
+				Draw(list).Dispose();
+				Press(host, enumKeys.Down);
+				Assert.Equal(1, list.Cursor);
+				Assert.True(HasColour(list, Color.Gold));
+			}
+		}
+
+		[Fact]
 		public void TextBoxScrollsWithKeysAndItsThumbReachesTheEndOfTheTrack()
 		{
 			TpuTextBox text = new TpuTextBox();

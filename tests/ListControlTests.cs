@@ -240,6 +240,17 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 		}
 
 		[Fact]
+		public void ListBoxAddsTheItemsOfAQuery()
+		{
+			TpuListBox list = new TpuListBox { TabIndex = 1 };
+			using (MainForm host = new MainForm(new TestScreen(list)))
+			{
+				list.AddFrom(new[] { "a", "bb", "c" }.Where(text => text.Length == 1));
+				Assert.Equal(new[] { "a", "c" }, list.Items.Select(item => item.Text));
+			}
+		}
+
+		[Fact]
 		public void ListBoxSelectsAndShowsItemsByIndexTagTextAndEnum()
 		{
 			TpuListBox list = new TpuListBox();

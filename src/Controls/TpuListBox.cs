@@ -482,9 +482,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         IEnumerator e = list.GetEnumerator();
         if (e == null)
           return;
-        // Some enumerators raise NotSupportedException on Reset; that exception is logged and
-        // nothing is added.
-        e.Reset();		// so MoveNext() will always work
         while (e.MoveNext())
         {
           // A null element throws here; items added before it remain in the list and no redraw

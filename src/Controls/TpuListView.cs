@@ -445,7 +445,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
                 int end = _grid.LastVisibleIndex;
                 this.ExpandViewInCursorDirection(ref start, ref end);
                 List<TpuListViewItem> visibleItems = this.GetVisibleItems(start, end);
-                maxSize = this.GetMaxItemTextSizeFromList(visibleItems, ref maxSize, graphics);
+                // A new or emptied grid has no visible range yet: then all items are measured.
+                maxSize = this.GetMaxItemTextSizeFromList(visibleItems.Count > 0 ? visibleItems : this._items, ref maxSize, graphics);
             }
 
             return maxSize;
@@ -779,8 +780,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
         /// </summary>
         /// <returns></returns>
         private int GetVisibleRows(Size itemSize) {
-            // Rounds down, so a partly visible row does not count.
-            return this.ClientRectangle.Height / itemSize.Height;
+            // Rounds down, so a partly visible row does not count, but there is always one row.
+            return Math.Max(1, this.ClientRectangle.Height / itemSize.Height);
         }
 
         /// <summary>
@@ -788,11 +789,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
         /// </summary>
         /// <returns></returns>
         private int GetVisibleColumns(Size itemSize) {
+            // There is always one column, even when an item is wider than the list.
             if (this.ScrollBarV != null) {
                 Rectangle rc = this.ClientRectangle;
-                return (rc.Width - this.ScrollBarV.Width) / itemSize.Width;
+                return Math.Max(1, (rc.Width - this.ScrollBarV.Width) / itemSize.Width);
             } else {
-                return (this.ClientRectangle.Width) / itemSize.Width;
+                return Math.Max(1, (this.ClientRectangle.Width) / itemSize.Width);
 
             }
         }
