@@ -151,7 +151,8 @@ namespace TpuExample
 		public ArrayList Screens { get { return m_Screens; } }
 
 		/// <summary>
-		/// Activates the window that is now on top, if it is not yet, and shows its title and menu.
+		/// Activates the window that is now on top, if it is not yet, and shows its title and menu;
+		/// the title follows the window's later changes.
 		/// </summary>
 		public void ChildWindowChanged(object tpuWindow)
 		{
@@ -160,8 +161,18 @@ namespace TpuExample
 			{
 				window.Activate();
 			}
+			window.TpuWindowTitleChanged -= WindowTitleChanged;
+			window.TpuWindowTitleChanged += WindowTitleChanged;
 			Text = window.GetWindowTitle();
 			UpdateShortcutMenu();
+		}
+
+		private void WindowTitleChanged(TpuWindowBase window, string title)
+		{
+			if (window == ActiveChildScreen)
+			{
+				this.InvokeIfNeeded(value => Text = value, title);
+			}
 		}
 
 		public void UpdateShortcutMenu()
@@ -215,7 +226,6 @@ namespace TpuExample
 				TpuWindowBase window = ActiveChildScreen;
 				window.LoadResources();
 				window.SetWindowTitle(window.GetWindowName());
-				Text = window.GetWindowTitle();
 			}
 		}
 

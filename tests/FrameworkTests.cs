@@ -314,10 +314,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 		[Fact]
 		public void TitleIconAndBackgroundAreSetAndDrawn()
 		{
-			KeyControl transparent = new KeyControl(1, false);
-			transparent.Transparent = true;
-			transparent.Bounds = new Rectangle(60, 10, 20, 20);
-			TestScreen screen = new TestScreen(transparent);
+			TestScreen screen = new TestScreen();
 			using (MainForm host = new MainForm(screen))
 			{
 				string title = null;
@@ -343,12 +340,42 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 					screen.DrawToBitmap(drawn, new Rectangle(0, 0, 100, 100));
 					Assert.Equal(Color.Red.ToArgb(), drawn.GetPixel(10, 90).ToArgb());
 				}
-				using (Bitmap drawn = new Bitmap(20, 20))
-				{
-					transparent.DrawToBitmap(drawn, new Rectangle(0, 0, 20, 20));
-					Assert.Equal(Color.Blue.ToArgb(), drawn.GetPixel(10, 10).ToArgb());
-				}
 			}
+		}
+
+		[Fact]
+		public void TransparentControlShowsTheScreensStretchedBackgroundBehindIt()
+		{
+			KeyControl transparent = new KeyControl(1, false) { Transparent = true, Bounds = new Rectangle(300, 180, 60, 50) };
+			TestScreen screen = new TestScreen(transparent);
+			using (MainForm host = new MainForm(screen))
+			{
+				host.Show();
+				Bitmap image = new Bitmap(40, 30);
+				using (Graphics graphics = Graphics.FromImage(image))
+				{
+					graphics.Clear(Color.Red);
+					graphics.FillRectangle(Brushes.Blue, 20, 0, 20, 15);
+					graphics.FillRectangle(Brushes.Green, 0, 15, 20, 15);
+				}
+				screen.Background(image);
+				using (Bitmap drawn = Draw(screen))
+				using (Bitmap behind = Draw(transparent))
+					for (int x = 0; x < behind.Width; x++)
+						for (int y = 0; y < behind.Height; y++)
+						{
+							Color around = drawn.GetPixel(transparent.Left + x, transparent.Top + y), pixel = behind.GetPixel(x, y);
+							Assert.InRange(Math.Abs(around.R - pixel.R) + Math.Abs(around.G - pixel.G) + Math.Abs(around.B - pixel.B), 0, 6);
+						}
+			}
+		}
+
+		[Fact]
+		public void GetStringOfATypeWithoutResourcesIsEmpty()
+		{
+			TestScreen screen = new TestScreen();
+			using (MainForm host = new MainForm(screen))
+				Assert.Equal("", screen.GetString(typeof(string), "Initializing"));
 		}
 
 		[Fact]

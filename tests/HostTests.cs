@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading;
 using DRAVEVIO.Robotics.Paint.Resources;
 using TpuExample;
@@ -22,6 +23,24 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 				Assert.Equal("", screen.GetString("Unknown"));
 				Assert.Same(screen.Menu, host.ShortcutBar.Menu);
 				Assert.Equal("Two", host.ShortcutBar.Menu.GetSubItem(1).Text);
+			}
+		}
+
+		[Fact]
+		public void UpAndDownScrollTheChildWindowsText()
+		{
+			TestScreen screen = new TestScreen();
+			ChildScreen child = new ChildScreen();
+			using (MainForm host = new MainForm(screen))
+			{
+				host.Show();
+				screen.TpuShowWindow(child);
+				TpuTextBox text = child.Controls.OfType<TpuTextBox>().Single();
+				TestScreen.Draw(text).Dispose();
+				TestScreen.Press(host, enumKeys.Down);
+				Assert.True(text.ScrollBarV.Position > 0);
+				TestScreen.Press(host, enumKeys.Up);
+				Assert.Equal(0, text.ScrollBarV.Position);
 			}
 		}
 

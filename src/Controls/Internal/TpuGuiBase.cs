@@ -961,15 +961,15 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Internal
             }
         }
         /// <summary>
-        /// Returns the string that corresponds to the id. If the id is not found, this method returns the id string.
+        /// Returns the string that corresponds to the id, as GetString(id, type) does: an empty string
+        /// when the id is not found or the type's assembly has no resources.
         /// </summary>
         /// <param name="id">The I d to be retrieved</param>
         /// <param name="type">The resource type associated to the id</param>
         /// <returns>Returns the string that corresponds to the id</returns>
         public string GetString(Type type, string id)
         {
-            PaintResources resources = ResourceManager.Instance.LoadResources(type);
-            return resources.GetString(id);
+            return GetString(id, type);
         }
         /// <summary>
         /// This method will retrieve a resource string
