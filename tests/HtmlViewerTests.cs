@@ -128,7 +128,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 			Show((host, viewer) =>
 			{
 				Assert.True(Ink(Page(viewer, "Spray <b>DOOR</b> now")).Width > Ink(Page(viewer, "Spray<b>DOOR</b>now")).Width + 4);
-				Assert.True(Same(Page(viewer, "<ul><li>a</li></ul>"), Page(viewer, "<ul> <li>a</li> </ul>")));
+				Assert.True(Ink(Page(viewer, "<font size=\"5\">Big</font> <font size=\"1\">small</font>")).Width > Ink(Page(viewer, "<font size=\"5\">Big</font><font size=\"1\">small</font>")).Width + 2);
+				Assert.True(Same(Page(viewer, "<ul><li>a</li><li>b</li></ul>"), Page(viewer, "<ul> <li>a</li> <li>b</li> </ul>")));
 			});
 		}
 

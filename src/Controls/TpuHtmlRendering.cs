@@ -19,6 +19,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 		internal bool NewLine;
 		internal int ShiftVertical;
 		internal bool Floating = true;
+		// Set on a table, row, cell, list or list item, which is no inline block.
+		internal bool Box;
 	}
 
 	class Rendering
@@ -201,16 +203,17 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 
 		public void AddBlock(RenderingBlock block)
 		{
+			block.Box = true;
 			m_RenderingBlocks.Add(block);
 		}
 
 		public void AddText(string Text, int FontSize)
 		{
 			// A run keeps its leading space after an inline block (a text run or an image) that
-			// does not fill the line, so words of neighbouring runs stay apart; a run of spaces
-			// alone draws nothing.
+			// does not fill the line, so words of neighbouring runs stay apart, also when the run
+			// is that space alone; after a box or a full-width block or at the start it does not.
 			RenderingBlock last = Count > 0 ? this[Count - 1] : null;
-			string text = (last != null && last.m_Bitmap != null && last.m_Bitmap.Width < m_rc.Width && Text.Trim(' ').Length > 0) ? Text : Text.TrimStart(' ');
+			string text = (last != null && last.m_Bitmap != null && !last.Box && last.m_Bitmap.Width < m_rc.Width) ? Text : Text.TrimStart(' ');
 			string rest = "";
 			// Any size outside 1 to 5 falls back to the size 2 font (8 point).
 			Font font=m_Size2Font;
