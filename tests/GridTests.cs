@@ -79,6 +79,38 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 		}
 
 		[Fact]
+		public void ShiftLeftAndRightJumpOverRowsOfOneLetterAndAGridWithoutRowsKeepsItsCursor()
+		{
+			TpuGrid grid = Grid(1, 0, 1);
+			using (MainForm host = new MainForm(new TestScreen(grid)))
+			{
+				Message shift = Message.Create(host.Handle, 0x100, (IntPtr)Keys.ShiftKey, IntPtr.Zero);
+				host.PreProcessMessage(ref shift);
+				LogListener log = new LogListener();
+				Trace.Listeners.Add(log);
+				try
+				{
+					foreach (Keys key in new[] { Keys.Left, Keys.Right })
+					{
+						Message arrow = Message.Create(host.Handle, 0x100, (IntPtr)key, IntPtr.Zero);
+						host.PreProcessMessage(ref arrow);
+					}
+				}
+				finally
+				{
+					Trace.Listeners.Remove(log);
+				}
+				Assert.DoesNotContain(log.Lines, line => line.StartsWith("Error"));
+				Assert.Equal(grid.RowsHeader, grid.Row);
+				foreach (string text in new[] { "Name", "a1", "a2", "b1" })
+					grid.Items[0, grid.Items.AddRow() - 1] = new TpuGrid.TpuGridItem(text);
+				Message right = Message.Create(host.Handle, 0x100, (IntPtr)Keys.Right, IntPtr.Zero);
+				host.PreProcessMessage(ref right);
+				Assert.Equal(3, grid.Row);
+			}
+		}
+
+		[Fact]
 		public void GridPaintsIconsFromItsDataImageListAndItsBackground()
 		{
 			TpuGrid grid = Grid(2, 3, 1);
@@ -114,13 +146,14 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 
 		private class ClickableListView : TpuListView
 		{
+			public Grid Grid
+			{
+				get { return (Grid)typeof(TpuListView).GetField("_grid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this); }
+			}
+
 			public int FirstVisibleIndex
 			{
-				get
-				{
-					Grid grid = (Grid)typeof(TpuListView).GetField("_grid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);
-					return grid.FirstVisibleIndex;
-				}
+				get { return Grid.FirstVisibleIndex; }
 			}
 		}
 
@@ -154,6 +187,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 				Assert.True(list.FirstVisibleIndex > 0);
 				screen.Tap(list, new Point(3, 5));
 				Assert.Equal(list.FirstVisibleIndex, list.Cursor);
+				Assert.False(list.Grid.CursorOutsideGrid(list.Cursor));
 				Press(host, enumKeys.Enter);
 				Assert.Equal(1, entered);
 			}

@@ -365,10 +365,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             // NOTE: When cursor is "=" it's lastVisibleIndex, this means the cursor
             // has to go to positve "next" in order to move so it's actually being 
             // viewed; thus, this is OUTSIDE the range.
-            if (cursor <= FirstVisibleIndex || cursor >= LastVisibleIndex)
+            if (cursor < FirstVisibleIndex || cursor >= LastVisibleIndex)
             {
-                // Both ends count as outside, so a cursor on the first visible index also returns
-                // true.
+                // The first visible index is inside; the exclusive end is outside.
                 return true;
             }
             return false;

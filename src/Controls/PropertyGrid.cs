@@ -816,7 +816,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
             set {
                 if(value != this.m_SelectionColor) {
                     this.m_SelectionColor = value;
-                    // The old selection brush is not disposed here.
+                    // The old selection brush belongs to this control alone and is disposed.
+                    this.m_brushSelectionBackGround.Dispose();
                     this.m_brushSelectionBackGround = new SolidBrush(this.m_SelectionColor);
                     this.Redraw();
                 }

@@ -528,7 +528,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 					rcClient.Width--;
 					rcClient.Height--;
 					g.Clear(Color.White);
-					g.DrawRectangle(new Pen(Color.Black), rcClient);
+					g.DrawRectangle(GdiProxy.BlackPen, rcClient);
 					return;
 				}
 				g.Clear(m_colorBackground);
@@ -734,11 +734,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 											break;
 									}
 									// Black text reuses the shared brush; any other color gets a
-									// new brush for each draw.
+									// brush for this draw, disposed after it.
 									if (item.Color == Color.Black)
 										g.DrawString(item.Text, Font, m_BrushText,  rc, m_StringFormat);
 									else
-										g.DrawString(item.Text, Font, new SolidBrush(item.Color), rc, m_StringFormat);
+										using (Brush brush = new SolidBrush(item.Color))
+											g.DrawString(item.Text, Font, brush, rc, m_StringFormat);
 									rc.X -= nImageWidth;
 									rc.Width += nImageWidth;
 									rc.Height += 4;
@@ -762,7 +763,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 					rc.Y = rcClient.Top + (m_Cursor.Y - m_ViewOffset.Y) * m_nCellHeight;
 					rc.Height = m_nCellHeight;
 					if (rc.Y + rc.Height > rcClient.Top + rcClient.Height)
-						rc.Height -= (rcClient.Top + rcClient.Height) - (rc.Y + rc.Height);
+						rc.Height -= (rc.Y + rc.Height) - (rcClient.Top + rcClient.Height);
 					for (c = 0; c < columns; c++)
 					{
 						column = c;
@@ -783,7 +784,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 							{
 								if (m_bWholeLineSelection)
 									g.DrawRectangle(m_Skin.GetRounding(false, bFocused), rc);
-								else if (c == m_Cursor.X)
+								else if (column == m_Cursor.X)
 									g.DrawRectangle(m_Skin.GetRounding(false, bFocused), rc);
 							}
 						}
@@ -891,7 +892,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 					{
 						// Shift+Left jumps back over the rows whose first column starts with the
 						// same letter, ignoring case, stopping at the first data row.
-						string text = this.Items[0, m_Cursor.Y].Text;
+						string text = this.Items[0, m_Cursor.Y]?.Text;
 						if (!string.IsNullOrEmpty(text))
 						{
 							char first = text.ToLower()[0];
@@ -924,7 +925,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 					}
 					else if (TpuKeyPressed(enumKeys.Shift))
 					{
-						string text = this.Items[0, m_Cursor.Y].Text;
+						string text = this.Items[0, m_Cursor.Y]?.Text;
 						if (!string.IsNullOrEmpty(text))
 						{
 							char first = text.ToLower()[0];
@@ -1144,16 +1145,16 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 				j = this.ClientRectangle.Left;
 				for (i = 0; i < this.Items.Columns; i++)
 				{
-					colInfo = this.Items.GetColumnInfo(i);
+					// Header columns stay fixed and the others shift by the horizontal offset, as
+					// painting places them.
+					colInfo = this.Items.GetColumnInfo(i < m_nColumnsHeader ? i : i + m_ViewOffset.X);
 					if (colInfo != null)
 					{
-						// Column hit tests add the horizontal offset to the screen column index,
-						// assuming unscrolled column widths from the left.
 						if (j < pt.X && j + colInfo.Width > pt.X)
 						{
-							j = i + m_ViewOffset.X;
+							j = i < m_nColumnsHeader ? i : i + m_ViewOffset.X;
 							if (j < m_nColumnsHeader || j >= m_GridData.Columns)
-								return;
+								break;
 							m_Cursor.X = j;
 							TpuInvalidate();
 							CursorChanged();
@@ -1162,6 +1163,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 						j += colInfo.Width;
 					}
 				}
+				// A tap beside the data columns still moves the row.
+				TpuInvalidate();
+				CursorChanged();
 			}
 		}
 		protected override void OnDoubleClick(EventArgs e)
@@ -1192,9 +1196,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 				DrawFocusBorder(null, ref rc);
 				// Row and ColumnsHeader are not scrolled
 				x = (pt.Y - this.ClientRectangle.Top) / m_nCellHeight + m_ViewOffset.Y;
-				// Unlike OnClick, this lets a double click on the last header row through;
-				// CursorChanged then clamps the cursor to the first data row.
-				if (x < m_nRowsHeader - 1 || x >= m_GridData.Rows)
+				// Unlike OnClick, this lets a double click on the last header row through: the
+				// cursor goes one row above the first shown data row, and CursorChanged clamps it
+				// to the first data row or scrolls it into view.
+				if (x - m_ViewOffset.Y < m_nRowsHeader - 1 || x >= m_GridData.Rows)
 					return;
 				m_Cursor.Y = x;
 				if (m_bWholeLineSelection)
@@ -1217,14 +1222,14 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 				j = this.ClientRectangle.Left;
 				for (i = 0; i < this.Items.Columns; i++)
 				{
-					colInfo = this.Items.GetColumnInfo(i);
+					colInfo = this.Items.GetColumnInfo(i < m_nColumnsHeader ? i : i + m_ViewOffset.X);
 					if (colInfo != null)
 					{
 						if (j < pt.X && j + colInfo.Width > pt.X)
 						{
-							j = i + m_ViewOffset.X;
+							j = i < m_nColumnsHeader ? i : i + m_ViewOffset.X;
 							if (j < m_nColumnsHeader || j >= m_GridData.Columns)
-								return;
+								break;
 							m_Cursor.X = j;
 							TpuInvalidate();
 							CursorChanged();
@@ -1244,6 +1249,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 						j += colInfo.Width;
 					}
 				}
+				TpuInvalidate();
+				CursorChanged();
 			}
 		}
 

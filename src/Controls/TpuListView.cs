@@ -1020,8 +1020,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
 
         protected override void OnDoubleClick(EventArgs e) {
             if (!base.Enabled) return;
-            // A double-click moves the cursor as a click would, then confirms as Enter does.
-            this.OnClick(e);
+            // The double-click's first click has moved the cursor; it confirms as Enter does.
+            base.OnDoubleClick(e);
             if (this._onEnter != null)
                 this._onEnter();
         }

@@ -21,6 +21,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         public TpuPropertyValueItem(string name, object value, string type)
         {
             _propertyItem = new TpuPropertyItem(name, value, type);
+            _propertyItem.BackgroundBrush.Dispose();
             _propertyItem.BackgroundBrush = new SolidBrush(Color.White);
         }
         #endregion // constructor

@@ -220,7 +220,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
                         graphics.FillRectangle(Skin.Controls.GetCursor(this.m_bTpuFocused, true).BackgroundBrush, rcItem);
                     } else {
                         graphics.FillRectangle(
-                            new SolidBrush(System.Drawing.Color.LightSteelBlue),
+                            GdiProxy.LightSteelBlueBrush,
                             rcItem
                             );
                     }
