@@ -401,9 +401,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 TpuWindowBase tpuParent = this.Parent as TpuWindowBase;
                 if (this.m_bTransparent && tpuParent != null)
                 {
-                    // The offset equals the clip origin here, whereas OnPaint passes the control's
-                    // position.
-                    tpuParent.TpuDrawBackground(ea.Graphics, ea.ClipRectangle, new System.Drawing.Point(ea.ClipRectangle.Left, ea.ClipRectangle.Top));
+                    // The offset is the control's position, as OnPaint passes it.
+                    tpuParent.TpuDrawBackground(ea.Graphics, ea.ClipRectangle, new System.Drawing.Point(this.Left, this.Top));
                     return;
                 }
                 else
@@ -656,6 +655,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 						if (bmpCheck.GetPixel(i,0).R != 255) break;
 					}
 				}
+				gCheck.Dispose();
+				bmpCheck.Dispose();
 				return n;
 			}
 		}
@@ -686,8 +687,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 
 		#region PaintRoundedRectangle
 		/// <summary>
-		/// Draws a filled frame with rounded corners. Without a skin it uses a new white brush and
-		/// black pen. The radius must be no more than half the smaller side, or the widths and
+		/// Draws a filled frame with rounded corners. Without a skin it uses the shared white brush
+		/// and black pen. The radius must be no more than half the smaller side, or the widths and
 		/// heights become negative.
 		/// </summary>
 		protected void PaintRoundedRectangle(Graphics graphics, Rectangle rectangle, int radius)
@@ -696,8 +697,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 			Pen pen;
 			if (m_Skin == null)
 			{
-				brush = new SolidBrush(Color.White); 
-				pen = new Pen(Color.Black);
+				brush = GdiProxy.WhiteBrush;
+				pen = GdiProxy.BlackPen;
 			}
 			else
 			{

@@ -243,18 +243,18 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             }
         }
         /// <summary>
-        /// Detaches the popup and deactivates the active one; nothing happens when no popup is
-        /// active.
+        /// Detaches the popup, also when TpuFinishPopup has already cleared the active one, and
+        /// deactivates the active one if there is one.
         /// </summary>
         protected override void TpuPopupFinished(TpuPopupBase tpuPopup)
         {
             base.TpuPopupFinished(tpuPopup);
+            if (tpuPopup != null)
+            {
+                tpuPopup.SetParent(null);
+            }
             if (this.m_wndActivePopupWindow != null)
             {
-                if (tpuPopup != null)
-                {
-                    tpuPopup.SetParent(null);
-                }
                 this.m_wndActivePopupWindow.Deactivate();
                 this.m_wndActivePopupWindow = null;
                 this.m_bFilterNextKeyEvents = true;

@@ -926,9 +926,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             }
             catch (Exception ex)
             {
-                // An exception here is only logged. The method still returns true and leaves the
-                // child recorded.
+                // An exception here is logged, and the child is not recorded, as when activation
+                // fails.
                 Log.Exception(ex);
+                _activeChildWindow = null;
+                return false;
             }
 
             // An external child takes over, so this parent is deactivated. An internal child is
@@ -1050,15 +1052,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 			tpuFinishedChildWindow.Done();
 			tpuFinishedChildWindow.Parent = null;
 
+			// When a different window finished, the active child stays as it is.
 			if (tpuFinishedChildWindow == _activeChildWindow)
 			{
 				_activeChildWindow = null;
-			}
-			else
-			{
-				// When a different window finished, the active child is recomputed. This can set
-				// it to this window, which key routing treats as no child.
-				_activeChildWindow = TpuGetActiveChildWindow();
 			}
 			if (_activeChildWindow == null)
 			{
@@ -1329,8 +1326,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 
 		/// <summary>
 		/// With a dictionary, each child gets its saved state back. A child missing from it throws,
-		/// and the remaining children are skipped; this is logged. A null Menu throws before any
-		/// child is touched.
+		/// and the remaining children are skipped; this is logged. A window without a menu still
+		/// has its children set.
 		/// </summary>
 		private void EnableView(bool enable, bool updatePopupState, Dictionary<Control, bool> controls)
 		{
@@ -1345,7 +1342,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 
 				Enabled = enable;
 
-                Menu.Enabled = enable;
+                if (Menu != null)
+                {
+                    Menu.Enabled = enable;
+                }
 
 				foreach (Control control in Controls)
 				{

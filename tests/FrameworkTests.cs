@@ -195,6 +195,14 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 				Assert.True(screen.TpuIsActive);
 				Assert.Equal(2, screen.Hook("Activate"));
 				Assert.Same(screen.Menu, host.ShortcutBar.Menu);
+
+				// A late second finish of the closed child leaves the screen hosting the next one.
+				child.TpuFinishWindow();
+				TestScreen next = new TestScreen();
+				Assert.True(screen.TpuShowWindow(next));
+				Assert.Equal(0, screen.Hook("Done"));
+				Assert.True(screen.Visible);
+				Assert.Same(next, host.ActiveChildScreen);
 			}
 		}
 
@@ -264,6 +272,27 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 				centered.TpuFinishPopup();
 				Assert.True(TestScreen.PumpUntil(() => screen.Hook("PopupFinished") == 2));
 				Assert.Equal(1, centered.Deactivations);
+			}
+
+			KeyControl control = new KeyControl(1, false);
+			using (MainForm host = new MainForm(new ScreenWithoutMenu(control)))
+			{
+				host.ActiveScreen.TpuShowPopup(new TestPopup());
+				Assert.Null(host.ActiveScreen.Menu);
+				Assert.False(control.Enabled);
+			}
+		}
+
+		/// <summary>
+		/// A screen whose LoadResources builds no menu.
+		/// </summary>
+		private class ScreenWithoutMenu : TestScreen
+		{
+			public ScreenWithoutMenu(params Control[] controls) : base(controls) { }
+
+			public override bool LoadResources()
+			{
+				return true;
 			}
 		}
 

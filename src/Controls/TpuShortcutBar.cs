@@ -656,7 +656,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 				return;
 			}
 			// Slot index from the X position; a click in the spare right-hand pixels can give
-			// m_nButtons, which matches no item.
+			// m_nButtons, which ClickedButton ignores.
 			int num = e.X - base.ClientRectangle.Left;
 			num /= this.m_nButtonWidth;
 			// Down is raised before Pressed, so Down handlers see the menu before Pressed. Down
@@ -751,7 +751,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			{
 				return;
 			}
-			if (!this.m_ShortcutMenu.Enabled)
+			if (!this.m_ShortcutMenu.Enabled || nButton >= this.m_nButtons)
 			{
 				return;
 			}

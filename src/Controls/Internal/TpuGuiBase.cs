@@ -310,9 +310,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Internal
                         if (c is TpuControlBase)
                         {
                             TpuControlBase ctrl = c as TpuControlBase;
-                            // A disabled current control is not tracked, so it keeps its focused
+                            // A disabled current control is tracked too, so it loses its focused
                             // state when the focus moves away.
-                            if (ctrl != null && ctrl.Enabled)
+                            if (ctrl != null)
                             {
                                 ctrlFocused = ctrl;
                             }
@@ -382,7 +382,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Internal
                         if (c is TpuControlBase)
                         {
                             TpuControlBase ctrl = c as TpuControlBase;
-                            if (ctrl != null && ctrl.Enabled)
+                            if (ctrl != null)
                             {
                                 ctrlFocused = ctrl;
                             }
@@ -585,8 +585,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Internal
             // Create my Tpu GUI
             try
             {
-                // Only an explicit false from TpuInitialize stops creation. If it throws, the
-                // exception is logged and the method still returns true below.
+                // A false from TpuInitialize stops creation. If it throws, the exception is logged
+                // and creation stops too.
                 if (!TpuInitialize(iTpuApplication, xmlConfiguration))
                 {
                     Log.Msg(Log.Severity.WARNING, GetType().ToString() + "::Initialize(...): End (false) - TpuInitialize false");
@@ -601,7 +601,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Internal
             {
                 Log.Exception(ex);
             }
-            return true;
+            return false;
         }
 
         /// <summary>
