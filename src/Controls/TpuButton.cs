@@ -121,13 +121,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 
             graphics.DrawLine(GdiProxy.BlackPen, rc.Right, rc.Top + 1, rc.Right, rc.Bottom - 1);
 
-            // Only rcClient is inset; the unskinned fill below still uses the un-inset rc and
-            // paints over the bevel.
+            // The fills below use the inset rcClient, so they keep the bevel.
             rcClient.Inflate(-1, -1);
 
             if (m_Skin == null)
             {
-                graphics.FillRectangle(GdiProxy.WhiteBrush, rc);
+                graphics.FillRectangle(GdiProxy.WhiteBrush, rcClient);
             }
             else
             {

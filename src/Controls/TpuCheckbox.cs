@@ -161,7 +161,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                     if (Parent != null)
                     {
                         // A new SolidBrush is made on each paint so the border area matches the
-                        // parent background.
+                        // parent background; it is disposed after the fill.
                         back = new SolidBrush(Parent.BackColor);
                     }
                     else
@@ -170,6 +170,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                     }
 
                     graphics.FillRectangle(back, rcClient);
+                    back.Dispose();
                     graphics.DrawRectangle(GdiProxy.BlackPen, rcClient);
                 }
                 // The box takes 15 pixels plus a 3-pixel gap, so the text starts 18 pixels to the
@@ -295,10 +296,13 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         {
             int iDimension = 15;
             Rectangle rcBox = new Rectangle(rc.X, rc.Y + (rc.Height - iDimension) / 2, iDimension, iDimension);
-            if (Enabled)
+            // Without a skin the box is white.
+            if (m_Skin == null)
             {
-                // m_Skin is used without a null check, unlike in DoDrawGraphics, so a skin must be
-                // set before this control paints.
+                gr.FillRectangle(GdiProxy.WhiteBrush, rcBox);
+            }
+            else if (Enabled)
+            {
                 gr.FillRectangle(m_Skin.GetBackground(false, TpuFocused), rcBox);
             }
             else

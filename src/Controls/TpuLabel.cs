@@ -53,7 +53,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             get { return base.BackColor; }
             set
             {
-                // OnBackColorChanged creates the new brush. The previous one is not disposed.
+                // OnBackColorChanged creates the new brush and disposes the previous one.
                 base.BackColor = value;
             }
         }
@@ -61,6 +61,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         protected override void OnBackColorChanged(EventArgs e)
         {
             // Also follows the BackColor inherited from the parent.
+            if (m_BackgroundBrush != null) m_BackgroundBrush.Dispose();
             m_BackgroundBrush = new SolidBrush(BackColor);
             base.OnBackColorChanged(e);
         }
@@ -150,8 +151,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                     // example, 600 px over 60 chars is 10 px each, and Width 150 gives (150-15)/10
                     // = 13 chars per line.
                     int fw = s.Width/Text.Length;
-                    // If Width is 15 or less, wb is 0 or negative and the loop never advances.
-                    int wb = (Width - 15) / fw;
+                    // At least one character goes on each line, also when Width is 15 or less.
+                    int wb = Math.Max(1, (Width - 15) / fw);
                     StringBuilder sb = new StringBuilder();
                     for (int i = 0; i < Text.Length; )
                     {

@@ -117,12 +117,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                 {
                     this.m_lstItems.RemoveAt(0);
                 }
-            }
-            // Runs outside the lock; it scrolls so the newest line is the last visible one, e.g.
-            // 10 items and 6 visible give offset 4.
-            if ((this.m_lstItems.Count - this.m_Offset) > (base.ClientRectangle.Height / this.m_LineHeight))
-            {
-                this.m_Offset = this.m_lstItems.Count - (base.ClientRectangle.Height / this.m_LineHeight);
+                // Runs inside the lock; it scrolls so the newest line is the last visible one,
+                // e.g. 10 items and 6 visible give offset 4.
+                if ((this.m_lstItems.Count - this.m_Offset) > (base.ClientRectangle.Height / this.m_LineHeight))
+                {
+                    this.m_Offset = this.m_lstItems.Count - (base.ClientRectangle.Height / this.m_LineHeight);
+                }
             }
             base.TpuInvalidate();
         }

@@ -83,15 +83,17 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 
         /// <summary>
         /// Keeps m_Offset, the first drawn character, in the range 0 to Text.Length - 1, with 0 for
-        /// empty text.
+        /// empty text. It moves only when the cursor leaves the view, and leaves no blank cells at
+        /// the right while text is hidden at the left.
         /// </summary>
         private void CheckOffset()
         {
             // Number of whole characters that fit in the text area: the width less the frame, the
             // left padding and the two arrow squares when they are shown (see DoDrawGraphics).
             var w = (Width - 3 - (m_sizeCharacter.Width >> 2) - (SelectionArrows ? (Height - 1) << 1 : 0)) / m_sizeCharacter.Width;
-            if (Cursor > m_Offset + w) m_Offset = Cursor - w;
-            else m_Offset = Cursor - w + 1;
+            if (Cursor > m_Offset + w - 1) m_Offset = Cursor - w + 1;
+            else if (Cursor < m_Offset) m_Offset = Cursor;
+            if (m_Offset > Text.Length - w + 1) m_Offset = Text.Length - w + 1;
             if (m_Offset >= Text.Length) m_Offset = Text.Length - 1;
             if (m_Offset < 0) m_Offset = 0;
         }

@@ -80,6 +80,11 @@ public class TpuProgressBar : TpuControlBase
 		set
 		{
 			m_Max = value;
+			// The value stays within the new range.
+			if (m_Value > m_Max)
+			{
+				m_Value = m_Max;
+			}
 			if (base.Visible)
 			{
 				base.Invalidate();

@@ -59,7 +59,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			set
 			{
 				m_Color = value;
-				// A new Pen is made on each assignment.
+				// A new Pen is made on each assignment; the old one is disposed.
+				if (m_Pen != null) m_Pen.Dispose();
 				m_Pen = new Pen(m_Color);
 				Invalidate();
 			}

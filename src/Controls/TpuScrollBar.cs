@@ -137,14 +137,14 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 				RectB.Height = (int)Math.Ceiling((double)((VisiblePartSize * rcClient.Height) / nSize));
 			}
 			if (m_bHorizontal)
-				RectB.X = (int)Math.Ceiling((double)((Position * rcClient.Width) / nSize + rcClient.Left));
+				RectB.X = (int)Math.Ceiling((double)(((Position - Min) * rcClient.Width) / nSize + rcClient.Left));
 			else
 				// Position runs up to Max less the visible part, where the thumb ends the track.
-				RectB.Y = Math.Min(Position * (Rect.Height - RectB.Height) / Math.Max(1, nSize - VisiblePartSize), Rect.Height - RectB.Height) + rcClient.Top;
+				RectB.Y = Math.Min((Position - Min) * (Rect.Height - RectB.Height) / Math.Max(1, nSize - VisiblePartSize), Rect.Height - RectB.Height) + rcClient.Top;
 			g.FillRectangle(m_DesktopBrush, RectB);
 			g.DrawRectangle(m_BorderPen, RectB);
 			// Grip lines:
-			if (RectB.Height > (2 * _GripperSpacingLines + 2 * _GripperSpacingBorder + 1))
+			if ((m_bHorizontal ? RectB.Width : RectB.Height) > (2 * _GripperSpacingLines + 2 * _GripperSpacingBorder + 1))
 			{
 				if (m_bHorizontal)
 				{

@@ -48,8 +48,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                 switch (value)
                 {
                     case enumScrollBars.None:
-                        if (m_ScrollBarV != null) Controls.Remove(m_ScrollBarV);
-                        if (m_ScrollBarH != null) Controls.Remove(m_ScrollBarH);
+                        if (m_ScrollBarV != null) m_ScrollBarV.Dispose();
+                        if (m_ScrollBarH != null) m_ScrollBarH.Dispose();
                         m_ScrollBarH = null;
                         m_ScrollBarV = null;
                         break;
@@ -62,7 +62,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                             SetVerticalPosSize();
                             Controls.Add(m_ScrollBarV);
                         }
-                        if (m_ScrollBarH != null) Controls.Remove(m_ScrollBarH);
+                        if (m_ScrollBarH != null) m_ScrollBarH.Dispose();
                         m_ScrollBarH = null;
                         break;
                     case enumScrollBars.Horizontal:
@@ -72,7 +72,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                             SetHorizontalPosSize();
                             Controls.Add(m_ScrollBarH);
                         }
-                        if (m_ScrollBarV != null) Controls.Remove(m_ScrollBarV);
+                        if (m_ScrollBarV != null) m_ScrollBarV.Dispose();
                         m_ScrollBarV = null;
                         break;
                     case enumScrollBars.Both:

@@ -121,7 +121,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			if (m_Skin == null)
 			{
 				g.Clear(Color.White);
-				g.DrawRectangle(new Pen(Color.LightGray), rcClient);
+				g.DrawRectangle(GdiProxy.LightGrayPen, rcClient);
 				for (int i=0; i < Length; i++)
 				{
 

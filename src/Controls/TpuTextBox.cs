@@ -51,6 +51,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			set
 			{
 				base.BackColor = value;
+				if (m_BackgroundBrush != null) m_BackgroundBrush.Dispose();
 				m_BackgroundBrush = new SolidBrush(value);
 			}
 		}
@@ -102,7 +103,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			// line.
 			if (Environment.OSVersion.Platform == PlatformID.WinCE)	// The case only for Win CE
 			{
-				if(str.Length > 0 && Font.Name != "Tahoma")
+				if(str.Trim('\n').Length > 0 && Font.Name != "Tahoma")
 				{
 					string[] strItems = str.Split('\n');
 					string sString = strItems.OrderByDescending(x => x.Length).FirstOrDefault();
@@ -110,7 +111,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
        	   			int len = size.Width / sString.Length;
 					// In case of Win CE we should add at least 10 points of "good will" to make 
 					// text fit into control surface.
-       	   			int maxLen = (Rect.Width - 15)/len;
+       	   			int maxLen = Math.Max(1, (Rect.Width - 15)/len);
 					System.Text.StringBuilder sb = new System.Text.StringBuilder();
 					foreach (string sItem in strItems)
 		   			{
