@@ -332,11 +332,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             // The extra 1 keeps the bottom border line inside the bitmap.
             rcRow.Height = CalculateDrawingHeight(null, rcRow, TableRenderingBlocks)+1;
             RenderingBlock b = new RenderingBlock();
-            // The Graphics objects created for block bitmaps are not disposed.
+            // The Graphics objects created for block bitmaps are disposed once drawn.
             b.m_Bitmap = new Bitmap(rcRow.Width, rcRow.Height);
             Graphics gr = Graphics.FromImage(b.m_Bitmap);
             gr.Clear(BackColor);
             DrawRenderingBlocks(gr, rcRow, 0, TableRenderingBlocks);
+            gr.Dispose();
             RenderingBlocks.AddBlock(b);
         }
 
@@ -377,6 +378,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             Graphics gr = Graphics.FromImage(b.m_Bitmap);
             gr.Clear(BackColor);
             DrawRenderingBlocks(gr, rcCell, 0, CellRenderingBlocks);
+            gr.Dispose();
             RenderingBlocks.AddBlock(b);
         }
 
@@ -427,6 +429,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             Graphics gr = Graphics.FromImage(b.m_Bitmap);
             gr.Clear(BackColor);
             DrawRenderingBlocks(gr, rcClient, 0, RowRenderingBlocks, Border);
+            gr.Dispose();
             RenderingBlocks.AddBlock(b);
         }
 
@@ -454,6 +457,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             Graphics gr = Graphics.FromImage(b.m_Bitmap);
             gr.Clear(BackColor);
             DrawRenderingBlocks(gr, rc, 0, Liststructure);
+            gr.Dispose();
             RenderingBlocks.AddBlock(b);
         }
 
@@ -476,6 +480,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             gr.Clear(BackColor);
            
             DrawRenderingBlocks(gr, rc, 0, LiElementRenderingBlocks);
+            gr.Dispose();
             RenderingBlocks.AddBlock(b);
         }
         #endregion
@@ -600,7 +605,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                         graphics.DrawImage(block.m_Bitmap, new Rectangle(LinePosition, y + maxLines - block.m_Bitmap.Height, block.m_Bitmap.Width, block.m_Bitmap.Height), 0, 0, block.m_Bitmap.Width, block.m_Bitmap.Height, GraphicsUnit.Pixel, m_ImageAttributes);
 
                     if (Draw == true && Border > 0 && graphics!=null && block.m_Bitmap!=null)
-                        graphics.DrawRectangle(new Pen(TextColor, Border), LinePosition, y, block.m_Bitmap.Width, maxLines);
+                        using (Pen pen = new Pen(TextColor, Border))
+                            graphics.DrawRectangle(pen, LinePosition, y, block.m_Bitmap.Width, maxLines);
 
                     if (block.m_Bitmap != null)
                         LinePosition += block.m_Bitmap.Width;

@@ -154,6 +154,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			render.m_Bitmap = new Bitmap(m_rc.Width, (int)sizef.Height);
 			Graphics g = Graphics.FromImage(render.m_Bitmap);
 			g.Clear(m_BackColor);
+			g.Dispose();
 			m_RenderingBlocks.Add(render);
 		}
 
@@ -187,7 +188,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 				DRAVEVIO.Robotics.Paint.IO.FileServices.File imageFile=m_Fileservices.GetFile(path+srcimage);
 				using (Stream fs = imageFile.GetReadStream())
 				{
-					render.m_Bitmap = new Bitmap(fs);
+					// A copy, because a bitmap read from a stream needs the stream as long as it lives.
+					using (Bitmap image = new Bitmap(fs))
+						render.m_Bitmap = new Bitmap(image);
 					fs.Close();
 				}
 			}
@@ -256,7 +259,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 				}
 				else
 				{
-					if (sizef.Width > m_rc.Width)
+					if (sizef.Width > m_rc.Width && text.Length > 1)
 					{
 						// Text that is too wide is cut at its last space, after a leading space
 						// that is cut first on its own to stay on the line before. With no space,
@@ -269,8 +272,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 					}
 					else
 					{
-						// A single glyph wider than the area loops until the text is empty, and
-						// that glyph is never drawn.
+						// This stops at a single glyph, which is drawn alone and cut at the edge
+						// when it is wider than the area.
 						rest=text.Substring(text.Length-1)+rest;
 						text=text.Substring(0,text.Length-1);
 					}
@@ -289,6 +292,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 					Brush br= new System.Drawing.SolidBrush(TextColor);
 
 					g.DrawString(text, font, br, 0,0 );
+					br.Dispose();
+					g.Dispose();
 					m_RenderingBlocks.Add(render);
 					text = rest.TrimStart(' ');
 					rest="";
@@ -328,7 +333,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 				g.Clear(Color.White);
 				// The text is drawn right-aligned into a 32 pixel strip, with "|" added as an end
 				// marker, and the scan walks left from the edge until it hits a dark pixel.
-				g.DrawString(text+"|", font, new System.Drawing.SolidBrush(System.Drawing.Color.Black), (float)(32-width), -sizef.Height/2);
+				g.DrawString(text+"|", font, GdiProxy.BlackBrush, (float)(32-width), -sizef.Height/2);
 
 				for (int i=31; i>=0; i--)
 				{
@@ -337,6 +342,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 						break;
 				}
 			}
+			g.Dispose();
+			image.Dispose();
 			return width;
 		}
 	}

@@ -37,8 +37,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			set
 			{
 				base.Font = value;
-				// Setting Font before Html has been assigned reaches m_Parse while it is still
-				// null, because only the Html setter creates it.
+				// m_Parse exists from construction on: the base constructor's first resize assigns
+				// Html, which creates it.
 				m_Parse.SetFont(Font.Name);
 			}
 		}
@@ -150,6 +150,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 						g.Clear(m_Parse.BackColor);
 						m_Height=m_Parse.RenderHtml(g,rc,0,m_Path,m_Fileservices);
 					}
+					g.Dispose();
 					UpdateScrollbars();
 					Invalidate();
 				}
@@ -199,7 +200,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 		{
 			base.OnResize (e);
 			// The bitmap has to be dropped before Html is assigned again, or the old size would be
-			// reused.
+			// reused; it is disposed first.
+			if (m_bmpOffscreenHtml!=null)
+				m_bmpOffscreenHtml.Dispose();
 			m_bmpOffscreenHtml=null;
 			Html=m_OriginalHtml;
 		}
@@ -270,6 +273,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 				int scrollBarPos = 0;
 				if (ScrollBarV!=null) scrollBarPos=ScrollBarV.Position;
 				m_Parse.RenderHtml(g,rc,scrollBarPos,m_Path,m_Fileservices);
+				g.Dispose();
 			}
 
 			UpdateScrollbars();
