@@ -1113,6 +1113,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 				Rectangle rc;
 				int x;
 				int j;
+				int column;
 				TpuGridColumnInfo colInfo;
 				int i;
 
@@ -1147,12 +1148,13 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 				{
 					// Header columns stay fixed and the others shift by the horizontal offset, as
 					// painting places them.
-					colInfo = this.Items.GetColumnInfo(i < m_nColumnsHeader ? i : i + m_ViewOffset.X);
+					column = i < m_nColumnsHeader ? i : i + m_ViewOffset.X;
+					colInfo = this.Items.GetColumnInfo(column);
 					if (colInfo != null)
 					{
 						if (j < pt.X && j + colInfo.Width > pt.X)
 						{
-							j = i < m_nColumnsHeader ? i : i + m_ViewOffset.X;
+							j = column;
 							if (j < m_nColumnsHeader || j >= m_GridData.Columns)
 								break;
 							m_Cursor.X = j;
@@ -1176,6 +1178,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 				Rectangle rc;
 				int x;
 				int j;
+				int column;
 				TpuGridColumnInfo colInfo;
 				int i;
 
@@ -1222,12 +1225,13 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 				j = this.ClientRectangle.Left;
 				for (i = 0; i < this.Items.Columns; i++)
 				{
-					colInfo = this.Items.GetColumnInfo(i < m_nColumnsHeader ? i : i + m_ViewOffset.X);
+					column = i < m_nColumnsHeader ? i : i + m_ViewOffset.X;
+					colInfo = this.Items.GetColumnInfo(column);
 					if (colInfo != null)
 					{
 						if (j < pt.X && j + colInfo.Width > pt.X)
 						{
-							j = i < m_nColumnsHeader ? i : i + m_ViewOffset.X;
+							j = column;
 							if (j < m_nColumnsHeader || j >= m_GridData.Columns)
 								break;
 							m_Cursor.X = j;
