@@ -231,10 +231,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 
 		/// <summary>
 		/// The cached fill brush is rebuilt on each change, also of the BackColor inherited from
-		/// the parent, so painting uses the current BackColor.
+		/// the parent, so painting uses the current BackColor; the old one is disposed.
 		/// </summary>
 		protected override void OnBackColorChanged(EventArgs e)
 		{
+			if (this.m_brushBackColor != null) this.m_brushBackColor.Dispose();
 			this.m_brushBackColor = new SolidBrush(this.BackColor);
 			base.OnBackColorChanged(e);
 		}
