@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using TpuExample;
@@ -388,15 +389,28 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 					graphics.FillRectangle(Brushes.Green, 0, 15, 20, 15);
 				}
 				screen.Background(image);
+				// A whole paint, then a repaint of a part that does not start at the control's corner.
+				Rectangle part = new Rectangle(10, 10, 40, 30);
 				using (Bitmap drawn = Draw(screen))
 				using (Bitmap behind = Draw(transparent))
+				using (Bitmap repainted = new Bitmap(transparent.Width, transparent.Height))
+				{
+					using (Graphics graphics = Graphics.FromImage(repainted))
+						typeof(Control).GetMethod("OnPaintBackground", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(transparent, new object[] { new PaintEventArgs(graphics, part) });
 					for (int x = 0; x < behind.Width; x++)
 						for (int y = 0; y < behind.Height; y++)
 						{
-							Color around = drawn.GetPixel(transparent.Left + x, transparent.Top + y), pixel = behind.GetPixel(x, y);
-							Assert.InRange(Math.Abs(around.R - pixel.R) + Math.Abs(around.G - pixel.G) + Math.Abs(around.B - pixel.B), 0, 6);
+							Color around = drawn.GetPixel(transparent.Left + x, transparent.Top + y);
+							Assert.True(Near(around, behind.GetPixel(x, y)));
+							Assert.True(!part.Contains(x, y) || Near(around, repainted.GetPixel(x, y)));
 						}
+				}
 			}
+		}
+
+		private static bool Near(Color a, Color b)
+		{
+			return Math.Abs(a.R - b.R) + Math.Abs(a.G - b.G) + Math.Abs(a.B - b.B) <= 6;
 		}
 
 		[Fact]

@@ -130,6 +130,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 		public void ClickSelectsTheRowUnderItWhenScrolled()
 		{
 			TpuGrid grid = Grid(2, 30, 1);
+			int entered = 0;
+			grid.OnEnter += () => entered++;
 			TestScreen screen = new TestScreen(grid);
 			using (MainForm host = new MainForm(screen))
 			{
@@ -141,6 +143,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Tests
 				Assert.Equal(offset + 2, grid.Row);
 				screen.Tap(grid, new Point(10, 3));
 				Assert.Equal(offset + 2, grid.Row);
+				typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { EventArgs.Empty });
+				Assert.Equal(offset + 2, grid.Row);
+				Assert.Equal(0, entered);
 			}
 		}
 

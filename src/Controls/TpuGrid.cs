@@ -1199,10 +1199,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 				DrawFocusBorder(null, ref rc);
 				// Row and ColumnsHeader are not scrolled
 				x = (pt.Y - this.ClientRectangle.Top) / m_nCellHeight + m_ViewOffset.Y;
-				// Unlike OnClick, this lets a double click on the last header row through: the
-				// cursor goes one row above the first shown data row, and CursorChanged clamps it
-				// to the first data row or scrolls it into view.
-				if (x - m_ViewOffset.Y < m_nRowsHeader - 1 || x >= m_GridData.Rows)
+				if (x - m_ViewOffset.Y < m_nRowsHeader || x >= m_GridData.Rows)
 					return;
 				m_Cursor.Y = x;
 				if (m_bWholeLineSelection)
