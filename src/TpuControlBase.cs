@@ -402,8 +402,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 TpuWindowBase tpuParent = this.Parent as TpuWindowBase;
                 if (this.m_bTransparent && tpuParent != null)
                 {
-                    // The offset is the window's point at the clip's corner.
-                    tpuParent.TpuDrawBackground(ea.Graphics, ea.ClipRectangle, new System.Drawing.Point(this.Left + ea.ClipRectangle.Left, this.Top + ea.ClipRectangle.Top));
+                    // The offset is the control's position, as OnPaint passes it.
+                    tpuParent.TpuDrawBackground(ea.Graphics, ea.ClipRectangle, new System.Drawing.Point(this.Left, this.Top));
                     return;
                 }
                 else

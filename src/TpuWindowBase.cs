@@ -1242,10 +1242,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU
         }
 
 		/// <summary>
-		/// Draws into rect the part at offset of the background as OnPaintBackground shows it, the
-		/// image stretched over the client area. E.g. offset (20,30) and a 100x50 rect draw the
-		/// window's background from (20,30) to (120,80). Without a background the area is cleared
-		/// with BackColor.
+		/// Draws into rect the background as OnPaintBackground shows it, the image stretched over
+		/// the client area, for a control at offset. E.g. offset (20,30) and the rect (0,0,100,50)
+		/// draw the window's background from (20,30) to (120,80). Without a background the area is
+		/// cleared with BackColor.
 		/// </summary>
 		internal virtual void TpuDrawBackground(Graphics graphics, Rectangle rect, Point offset)
 		{
@@ -1255,7 +1255,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 				{
 					System.Drawing.Drawing2D.GraphicsState state = graphics.Save();
 					graphics.SetClip(rect, System.Drawing.Drawing2D.CombineMode.Intersect);
-					graphics.DrawImage(_imageBackground, new Rectangle(rect.X - offset.X, rect.Y - offset.Y, ClientRectangle.Width, ClientRectangle.Height), 0, 0, _imageBackground.Width, _imageBackground.Height, System.Drawing.GraphicsUnit.Pixel, _imageArributesBackground);
+					graphics.DrawImage(_imageBackground, new Rectangle(-offset.X, -offset.Y, ClientRectangle.Width, ClientRectangle.Height), 0, 0, _imageBackground.Width, _imageBackground.Height, System.Drawing.GraphicsUnit.Pixel, _imageArributesBackground);
 					graphics.Restore(state);
 				}
 				else
