@@ -473,7 +473,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			{
 				// A null menu is ignored, so the bar always holds some menu. Offset is reset
 				// because the old paging does not fit the new tree.
-				if (value != null && value != null)
+				if (value != null)
 				{
 					this.Offset = 0;
 					this.m_ShortcutMenu = value;
@@ -543,15 +543,16 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			{
 				return;
 			}
-			int num = 0;
-			// num is 1 when a back button takes slot 0, which happens only below the root level.
+			int upKeyOffset = 0;
+			// upKeyOffset is 1 when a back button takes slot 0, which happens only below the root
+			// level.
 			if (this.m_ShortcutMenu.ActiveMenu.Parent != null && !(this.m_ShortcutMenu.ActiveMenu is TpuShortcutBar.TpuShortcutMenu))
 			{
-				num = 1;
+				upKeyOffset = 1;
 			}
 			// True when the items do not fit beside the back button, so the last slot becomes the
 			// "..." paging button.
-			bool flag = this.m_nButtons - num < this.m_ShortcutMenu.ActiveMenu.SubItems;
+			bool paging = this.m_nButtons - upKeyOffset < this.m_ShortcutMenu.ActiveMenu.SubItems;
 			rcButton = base.ClientRectangle;
 			rcButton.Width = this.m_nButtonWidth;
 			for (int i = 0; i < this.m_nButtons; i++)
@@ -559,7 +560,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 				rcButton.X = i * this.m_nButtonWidth;
 				// The back button shows only on the first page; later pages use slot 0 for an
 				// item.
-				if (i == 0 && this.Offset == 0 && num != 0)
+				if (i == 0 && this.Offset == 0 && upKeyOffset != 0)
 				{
 					graphics.FillRectangle(GdiProxy.LightGrayBrush, rcButton);
 					if (this.m_ShortcutMenu.Enabled)
@@ -572,22 +573,22 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 					}
 					this.DrawArrow(graphics, new Rectangle((i + 1) * this.m_nButtonWidth - 9, base.ClientRectangle.Y + 4, 6, 3), TpuControlBase.enumArrow.Up, 0, GdiProxy.BlackBrush);
 				}
-				else if (flag && i == this.m_nButtons - 1)
+				else if (paging && i == this.m_nButtons - 1)
 				{
 					DRAVEVIO.Robotics.Paint.Drawing.Drawing.DrawText(graphics, "...", this.Font, GdiProxy.BlackBrush, rcButton, this.m_StringFormat);
 				}
 				else
 				{
 					// On the first page indexes shift left by one for the back button; e.g. with
-					// num = 1, slot 2 shows item 1.
-					int num2 = i + this.Offset;
+					// upKeyOffset = 1, slot 2 shows item 1.
+					int item = i + this.Offset;
 					if (this.Offset == 0)
 					{
-						num2 -= num;
+						item -= upKeyOffset;
 					}
-					if (num2 < this.m_ShortcutMenu.ActiveMenu.SubItems)
+					if (item < this.m_ShortcutMenu.ActiveMenu.SubItems)
 					{
-						TpuShortcutBar.TpuShortcut subItem = this.m_ShortcutMenu.ActiveMenu.GetSubItem(num2);
+						TpuShortcutBar.TpuShortcut subItem = this.m_ShortcutMenu.ActiveMenu.GetSubItem(item);
 						if (subItem.Selected)
 						{
 							if (base.Enabled)
@@ -657,12 +658,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			}
 			// Slot index from the X position; a click in the spare right-hand pixels can give
 			// m_nButtons, which ClickedButton ignores.
-			int num = e.X - base.ClientRectangle.Left;
-			num /= this.m_nButtonWidth;
+			int nButton = e.X - base.ClientRectangle.Left;
+			nButton /= this.m_nButtonWidth;
 			// Down is raised before Pressed, so Down handlers see the menu before Pressed. Down
 			// also does the paging; the level changes on Up.
-			this.ClickedButton(num, TpuShortcutBar.CommandType.Down);
-			this.ClickedButton(num, TpuShortcutBar.CommandType.Pressed);
+			this.ClickedButton(nButton, TpuShortcutBar.CommandType.Down);
+			this.ClickedButton(nButton, TpuShortcutBar.CommandType.Pressed);
 			base.OnMouseDown(e);
 		}
 		
@@ -672,9 +673,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			{
 				return;
 			}
-			int num = e.X - base.ClientRectangle.Left;
-			num /= this.m_nButtonWidth;
-			this.ClickedButton(num, TpuShortcutBar.CommandType.Up);
+			int nButton = e.X - base.ClientRectangle.Left;
+			nButton /= this.m_nButtonWidth;
+			this.ClickedButton(nButton, TpuShortcutBar.CommandType.Up);
 			base.OnMouseUp(e);
 		}
 		
@@ -755,18 +756,18 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			{
 				return;
 			}
-			int num = 0;
-			int num2 = 0;
+			int upKeyOffset = 0;
+			int tabbedOffset = 0;
 			if (this.m_ShortcutMenu.ActiveMenu.Parent != null && !(this.m_ShortcutMenu.ActiveMenu is TpuShortcutBar.TpuShortcutMenu))
 			{
-				num = 1;
+				upKeyOffset = 1;
 			}
-			// num2 is 1 when a "..." paging slot is needed.
-			if (this.m_ShortcutMenu.ActiveMenu.SubItems + num > this.m_nButtons)
+			// tabbedOffset is 1 when a "..." paging slot is needed.
+			if (this.m_ShortcutMenu.ActiveMenu.SubItems + upKeyOffset > this.m_nButtons)
 			{
-				num2 = 1;
+				tabbedOffset = 1;
 			}
-			if (this.m_ShortcutMenu.ActiveMenu.SubItems + num > this.m_nButtons && nButton == this.m_nButtons - 1)
+			if (this.m_ShortcutMenu.ActiveMenu.SubItems + upKeyOffset > this.m_nButtons && nButton == this.m_nButtons - 1)
 			{
 				// The "..." slot raises no command.
 				if (type != TpuShortcutBar.CommandType.Down)
@@ -775,9 +776,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 				}
 				if (this.Offset == 0)
 				{
-					// The first page shows m_nButtons - num - num2 items, so the next page starts
-					// there; e.g. 5 buttons, back button and paging give offset 3.
-					this.Offset = this.m_nButtons - num - num2;
+					// The first page shows m_nButtons - upKeyOffset - tabbedOffset items, so the
+					// next page starts there; e.g. 5 buttons, back button and paging give offset 3.
+					this.Offset = this.m_nButtons - upKeyOffset - tabbedOffset;
 				}
 				else
 				{
@@ -794,12 +795,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			}
 			else
 			{
-				int num3 = nButton + this.Offset;
+				int item = nButton + this.Offset;
 				if (this.Offset == 0)
 				{
-					num3 -= num;
+					item -= upKeyOffset;
 				}
-				if (num3 >= this.m_ShortcutMenu.ActiveMenu.SubItems)
+				if (item >= this.m_ShortcutMenu.ActiveMenu.SubItems)
 				{
                     return;
 				}
@@ -809,7 +810,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 					TpuShortcutBar.TpuShortcut shortcut;
                     // The back button: Up moves ActiveMenu to the parent; the events of all three
                     // types report the level that was left.
-                    if (nButton + this.Offset == 0 && num != 0)
+                    if (nButton + this.Offset == 0 && upKeyOffset != 0)
                     {
                         shortcut = this.m_ShortcutMenu.ActiveMenu;
                         if (!this.IsPressed(shortcut, type))
@@ -844,7 +845,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                         return;
                     }
 
-                    shortcut = this.m_ShortcutMenu.ActiveMenu.GetSubItem(num3);
+                    shortcut = this.m_ShortcutMenu.ActiveMenu.GetSubItem(item);
                     if (shortcut == null || !this.IsPressed(shortcut, type))
                     {
                         return;
@@ -862,7 +863,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                             {
                                 // The not-granted event fires once per Down, not for Pressed or
                                 // Up, and not when the slot lies on the paging button.
-                                if (type == TpuShortcutBar.CommandType.Down && !IsTabbedButton(num3, num2, num))
+                                if (type == TpuShortcutBar.CommandType.Down && !IsTabbedButton(item, tabbedOffset, upKeyOffset))
                                 {
                                     FireOnUasNotGranted(m_ShortcutMenu, shortcut);
                                 }
@@ -937,11 +938,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             return false;
         }
 
-        private void FireOnUasNotGranted(TpuShortcutBar.TpuShortcutMenu m_ShortcutMenu, TpuShortcutBar.TpuShortcut tpuShortcut)
+        private void FireOnUasNotGranted(TpuShortcutBar.TpuShortcutMenu shortcutMenu, TpuShortcutBar.TpuShortcut tpuShortcut)
         {
             if (OnUasNotGrantedEvent != null)
             {
-                OnUasNotGrantedEvent(m_ShortcutMenu, tpuShortcut);
+                OnUasNotGrantedEvent(shortcutMenu, tpuShortcut);
             }
         }
 
