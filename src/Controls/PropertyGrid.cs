@@ -13,7 +13,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
 
         private int m_WidthName = 100;
         private int m_WidthType = 100;
-        private const int _IndicatorWidth = 0x10;
+        private const int _IndicatorWidth = 16;
         private const int _CellPadding = 2;
         private const int _TabbingSpace = 10;
         private const int _ExpanderPadding = 3;
@@ -61,7 +61,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
             // The row height comes from the font's height for a '|' character plus 1px. The Font
             // setter repeats this measurement so the rows follow font changes.
             Graphics graphics = base.CreateGraphics();
-            this.m_CharacterHeight = (((int)Math.Ceiling((double)graphics.MeasureString("|", base.Font).Height)) + 1);
+            this.m_CharacterHeight = (((int)Math.Ceiling(graphics.MeasureString("|", base.Font).Height)) + 1);
             graphics.Dispose();
             this.m_lstPropertyItems = new List<ITpuPropertyItem>();
             this.m_lstModifyers = new List<ITpuPropertyItemModifyer>();
@@ -121,14 +121,14 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
         private void CalculateColumnWidths(ITpuPropertyItem iPropertyItem, int depth, ref int widthName, ref int widthType, Graphics graphics) {
             // The name width includes the indent for the item's depth, so the deepest or longest
             // name sets the width of the column.
-            int new_value = (int)Math.Ceiling((double)graphics.MeasureString(iPropertyItem.Name, base.Font).Width) + (depth * PropertyGrid._TabbingSpace);
-            if(new_value > widthName) {
-                widthName = new_value;
+            int width = (int)Math.Ceiling(graphics.MeasureString(iPropertyItem.Name, base.Font).Width) + (depth * PropertyGrid._TabbingSpace);
+            if(width > widthName) {
+                widthName = width;
             }
             if(iPropertyItem.Type != null) {
-                new_value = (int)Math.Ceiling((double)graphics.MeasureString(iPropertyItem.Type, base.Font).Width);
-                if(new_value > widthType) {
-                    widthType = new_value;
+                width = (int)Math.Ceiling(graphics.MeasureString(iPropertyItem.Type, base.Font).Width);
+                if(width > widthType) {
+                    widthType = width;
                 }
             }
             if(iPropertyItem.Children != null) {
@@ -177,7 +177,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
                 Rectangle rect = rcClient;
                 rect.Y = y;
                 rect.Height = this.m_CharacterHeight + 4;
-                rect.Width = 0x10;
+                rect.Width = PropertyGrid._IndicatorWidth;
                 // The indicator and name cells are highlighted only in whole-line mode. The value
                 // and type cells are highlighted for any selection while the control has focus or
                 // AlwaysShowCursor is set.
@@ -187,7 +187,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
                     graphics.FillRectangle(m_brushBorderColor, rect);
                 }
                 rect.Y = y - 1;
-                rect.X = 0x10;
+                rect.X = PropertyGrid._IndicatorWidth;
                 rect.Width = this.m_WidthName;
                 if(((base.Enabled && this.WholeLineSelect) && (this.m_Selection == iPropertyItem)) && (this.m_bAlwaysShowCursor || base.Focused)) {
                     graphics.FillRectangle(this.m_brushSelectionBackGround, rect);
@@ -195,21 +195,21 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
                     graphics.FillRectangle(iPropertyItem.BackgroundBrush, rect);
                 }
                 graphics.DrawRectangle(m_penBorderColor, rect);
-                rect.Y = y + 2;
+                rect.Y = y + PropertyGrid._CellPadding;
                 rect.Height = this.m_CharacterHeight;
                 // Name text starts 2px right of the 16px indicator column and shifts 10px per
                 // depth level; the width shrinks by the same amount so the text still ends at the
                 // name column's right edge. Example: depth 2 gives X = 18 + 20 = 38 and width =
                 // WidthName - 20.
-                rect.X = 0x12 + (depth * PropertyGrid._TabbingSpace);
+                rect.X = PropertyGrid._IndicatorWidth + PropertyGrid._CellPadding + (depth * PropertyGrid._TabbingSpace);
                 rect.Width = this.m_WidthName - (depth * PropertyGrid._TabbingSpace);
                 if(iPropertyItem.Name != null) {
                     graphics.DrawString(iPropertyItem.Name, base.Font, brush, rect, this.m_StringFormat);
                 }
                 rect.Height = this.m_CharacterHeight + 4;
                 rect.Y = y - 1;
-                rect.X = 0x10 + this.m_WidthName;
-                rect.Width = (rcClient.Width - 0x10) - this.m_WidthName;
+                rect.X = PropertyGrid._IndicatorWidth + this.m_WidthName;
+                rect.Width = (rcClient.Width - PropertyGrid._IndicatorWidth) - this.m_WidthName;
                 if(this.m_bShowTypeColumn) {
                     rect.Width -= this.m_WidthType;
                 }
@@ -219,10 +219,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
                     graphics.FillRectangle(iPropertyItem.BackgroundBrush, rect);
                 }
                 graphics.DrawRectangle(m_penBorderColor, rect);
-                rect.Y = y + 2;
+                rect.Y = y + PropertyGrid._CellPadding;
                 rect.Height = this.m_CharacterHeight;
-                rect.X = 0x12 + this.m_WidthName;
-                rect.Width = (rcClient.Width - 0x10) - this.m_WidthName;
+                rect.X = PropertyGrid._IndicatorWidth + PropertyGrid._CellPadding + this.m_WidthName;
+                rect.Width = (rcClient.Width - PropertyGrid._IndicatorWidth) - this.m_WidthName;
                 if(this.m_bShowTypeColumn) {
                     rect.Width -= this.m_WidthType;
                 }
@@ -240,15 +240,15 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
                         graphics.FillRectangle(iPropertyItem.BackgroundBrush, rect);
                     }
                     graphics.DrawRectangle(m_penBorderColor, rect);
-                    rect.Y = y + 2;
+                    rect.Y = y + PropertyGrid._CellPadding;
                     rect.Height = this.m_CharacterHeight;
-                    rect.X = (rcClient.Right - this.m_WidthType) + 2;
+                    rect.X = (rcClient.Right - this.m_WidthType) + PropertyGrid._CellPadding;
                     if(iPropertyItem.Type != null) {
                         graphics.DrawString(iPropertyItem.Type, base.Font, brush, rect, this.m_StringFormat);
                     }
                 }
                 if((iPropertyItem.Children != null) && (iPropertyItem.Children.Count > 0)) {
-                    rect.X = 3;
+                    rect.X = PropertyGrid._ExpanderPadding;
                     rect.Width = 10;
                     rect.Height = rect.Width;
                     // The 10px expander box is centered on the text height and drawn at X = 3. The
@@ -256,9 +256,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
                     rect.Y = y + ((this.m_CharacterHeight - rect.Height) >> 1);
                     graphics.FillRectangle(m_brushWhite, rect);
                     graphics.DrawRectangle(m_BlackPen, rect);
-                    graphics.DrawLine(m_BlackPen, rect.Left + 3, rect.Top + (rect.Height >> 1), rect.Right - 3, rect.Top + (rect.Height >> 1));
+                    graphics.DrawLine(m_BlackPen, rect.Left + PropertyGrid._ExpanderCrossPadding, rect.Top + (rect.Height >> 1), rect.Right - PropertyGrid._ExpanderCrossPadding, rect.Top + (rect.Height >> 1));
                     if(!iPropertyItem.Expanded) {
-                        graphics.DrawLine(m_BlackPen, rect.Left + (rect.Width >> 1), rect.Top + 3, rect.Left + (rect.Width >> 1), rect.Bottom - 3);
+                        graphics.DrawLine(m_BlackPen, rect.Left + (rect.Width >> 1), rect.Top + PropertyGrid._ExpanderCrossPadding, rect.Left + (rect.Width >> 1), rect.Bottom - PropertyGrid._ExpanderCrossPadding);
                     }
                 }
             }
@@ -295,7 +295,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
                 if(item != null) {
                     // A tap inside the 16px indicator column toggles expansion and leaves the
                     // selection unchanged. Children must not be null here.
-                    if(client.X <= 0x10) {
+                    if(client.X <= PropertyGrid._IndicatorWidth) {
                         if(item.Children.Count > 0) {
                             item.Expanded = !item.Expanded;
                         }
@@ -313,8 +313,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
         private ITpuPropertyItem ScreenPosToData(Point point) {
             int position = 0;
             foreach(ITpuPropertyItem iTpuPropertyItem in this.m_lstPropertyItems) {
-                ITpuPropertyItem item = null;
-                item = this.ScreenPosToData(point, iTpuPropertyItem, ref position);
+                ITpuPropertyItem item = this.ScreenPosToData(point, iTpuPropertyItem, ref position);
                 if(item != null) {
                     return item;
                 }
@@ -326,8 +325,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
             // Hit testing uses the same row layout as painting: row index minus scroll offset,
             // times m_CharacterHeight + 4, across the whole client width. The column is not
             // considered here; OnClick uses X itself to tell the expander column apart.
-            Rectangle rectangle2 = new Rectangle(base.ClientRectangle.Left, (position - this.m_ScrollOffset) * (this.m_CharacterHeight + 4), base.ClientRectangle.Width, this.m_CharacterHeight + 4);
-            if(rectangle2.Contains(point)) {
+            Rectangle rectangle = new Rectangle(base.ClientRectangle.Left, (position - this.m_ScrollOffset) * (this.m_CharacterHeight + 4), base.ClientRectangle.Width, this.m_CharacterHeight + 4);
+            if(rectangle.Contains(point)) {
                 return iPropertyItem;
             }
             position++;
@@ -335,10 +334,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
             // reached here needs a non-null Children list.
             foreach(ITpuPropertyItem iTpuPropertyItem in iPropertyItem.Children) {
                 if(iPropertyItem.Expanded) {
-                    ITpuPropertyItem item2 = null;
-                    item2 = this.ScreenPosToData(point, iTpuPropertyItem, ref position);
-                    if(item2 != null) {
-                        return item2;
+                    ITpuPropertyItem item = this.ScreenPosToData(point, iTpuPropertyItem, ref position);
+                    if(item != null) {
+                        return item;
                     }
                 }
             }
@@ -552,9 +550,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
         private ITpuPropertyItem SelectParentsNext(ITpuPropertyItem iPropertyItem) {
             ITpuPropertyItem parent = this.GetParent(iPropertyItem, this.m_lstPropertyItems);
             if(parent != null) {
-                int num = parent.Children.IndexOf(iPropertyItem);
-                if((num >= 0) && (num < (parent.Children.Count - 1))) {
-                    return parent.Children[num + 1];
+                int childIndex = parent.Children.IndexOf(iPropertyItem);
+                if((childIndex >= 0) && (childIndex < (parent.Children.Count - 1))) {
+                    return parent.Children[childIndex + 1];
                 }
                 return this.SelectParentsNext(parent);
             }
@@ -571,8 +569,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
         /// lands on its last visible row.
         /// </summary>
         private ITpuPropertyItem SelectInnerLast(ITpuPropertyItem iPropertItem) {
-            ITpuPropertyItem item = null;
-            item = iPropertItem;
+            ITpuPropertyItem item = iPropertItem;
             if((iPropertItem.Children.Count > 0) && iPropertItem.Expanded) {
                 item = this.SelectInnerLast(iPropertItem.Children[iPropertItem.Children.Count - 1]);
             }
@@ -595,9 +592,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
                 // name columns, and leaves out the type column when that column is shown. It
                 // starts 1px higher and is 1px narrower in height, matching the cell background
                 // drawn by DoPaintGridItem.
-                return new Rectangle(0x10 + this.m_WidthName, ((itemNumber - this.m_ScrollOffset) * (this.m_CharacterHeight + 4)) - 1, ((base.Width - 0x10) - this.m_WidthName) - this.m_WidthType + 1, (this.m_CharacterHeight + 4) - 1);
+                return new Rectangle(PropertyGrid._IndicatorWidth + this.m_WidthName, ((itemNumber - this.m_ScrollOffset) * (this.m_CharacterHeight + 4)) - 1, ((base.Width - PropertyGrid._IndicatorWidth) - this.m_WidthName) - this.m_WidthType + 1, (this.m_CharacterHeight + 4) - 1);
             }
-            return new Rectangle(0x10 + this.m_WidthName, ((itemNumber - this.m_ScrollOffset) * (this.m_CharacterHeight + 4)) - 1, (base.Width - 0x10) - this.m_WidthName + 1, (this.m_CharacterHeight + 4) - 1);
+            return new Rectangle(PropertyGrid._IndicatorWidth + this.m_WidthName, ((itemNumber - this.m_ScrollOffset) * (this.m_CharacterHeight + 4)) - 1, (base.Width - PropertyGrid._IndicatorWidth) - this.m_WidthName + 1, (this.m_CharacterHeight + 4) - 1);
         }
 
         private bool GetItemRect(ITpuPropertyItem iPropertyItem, ITpuPropertyItem iPropertyItemList, ref int offset) {
@@ -935,7 +932,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
             set {
                 base.Font = value;
                 Graphics graphics = base.CreateGraphics();
-                this.m_CharacterHeight = (((int)Math.Ceiling((double)graphics.MeasureString("|", base.Font).Height)) + 1);
+                this.m_CharacterHeight = (((int)Math.Ceiling(graphics.MeasureString("|", base.Font).Height)) + 1);
                 graphics.Dispose();
             }
         }
