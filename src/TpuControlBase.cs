@@ -141,7 +141,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 		{
 			if (this.InvokeRequired)
 			{
-				BeginInvoke(new TpuInvalidateShortEventHandlerS(TpuInvalidate));
+				BeginInvoke(new TpuInvalidateShortEventHandler(TpuInvalidate));
 				return;
 			}
 
@@ -253,7 +253,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 			set
 			{
 				if (m_bmpOffscreen != null)
-					((System.Drawing.Image)m_bmpOffscreen).Dispose();
+					m_bmpOffscreen.Dispose();
 				m_bmpOffscreen = null;
 
 				if (!value) return;
@@ -483,7 +483,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 			// recreate back buffer
 			if (m_bmpOffscreen == null) return;
 			if (m_bmpOffscreen != null)
-				((System.Drawing.Image)m_bmpOffscreen).Dispose();
+				m_bmpOffscreen.Dispose();
 			m_bmpOffscreen = null;
 
 			if (this.ClientSize.Width == 0 ||
@@ -744,7 +744,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 		#endregion
 
 		private delegate void TpuInvalidateEventHandler(Rectangle rc);
-		private delegate void TpuInvalidateShortEventHandlerS();
+		private delegate void TpuInvalidateShortEventHandler();
 
 		protected override void OnKeyDown(System.Windows.Forms.KeyEventArgs e)
 		{

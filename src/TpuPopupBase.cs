@@ -60,11 +60,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             base.OnPaint(e);
             if (this.Skin != null)
             {
-                Rectangle clientRectangle = base.ClientRectangle;
                 // Each drawn side shrinks the rectangle by one pixel so the next side starts
                 // inside it; Right and Bottom use -1 because Right and Bottom lie just outside the
                 // area.
-                Rectangle rectangle = new Rectangle((int)clientRectangle.X, base.ClientRectangle.Y, base.ClientRectangle.Width, base.ClientRectangle.Height);
+                Rectangle rectangle = base.ClientRectangle;
                 if (this._border)
                 {
                     if ((this._borderFrame & BorderFrame.Left) == BorderFrame.Left)
@@ -216,16 +215,16 @@ namespace DRAVEVIO.Robotics.Paint.TPU
             {
                 // The field is cleared before removal so key routing stops at once;
                 // m_bFilterNextKeyEvents is set so the next key events are filtered.
-                TpuPopupBase m_wndActivePopupWindow = this.m_wndActivePopupWindow;
+                TpuPopupBase wndPendingPopupWindow = this.m_wndActivePopupWindow;
                 this.m_wndActivePopupWindow = null;
                 this.m_bFilterNextKeyEvents = true;
                 TpuWindowBase tpuWindowParent = this.GetTpuWindowParent();
-                tpuWindowParent.Controls.Remove(m_wndActivePopupWindow);
+                tpuWindowParent.Controls.Remove(wndPendingPopupWindow);
                 if (!cancel)
                 {
                     try
                     {
-                        m_wndActivePopupWindow.Deactivate();
+                        wndPendingPopupWindow.Deactivate();
                     }
                     catch (Exception exception)
                     {
@@ -233,11 +232,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                     }
                     try
                     {
-                        this.TpuPopupFinished(m_wndActivePopupWindow);
+                        this.TpuPopupFinished(wndPendingPopupWindow);
                     }
-                    catch (Exception exception2)
+                    catch (Exception exception)
                     {
-                        DRAVEVIO.Robotics.Paint.Logging.Log.Exception(exception2);
+                        DRAVEVIO.Robotics.Paint.Logging.Log.Exception(exception);
                     }
                 }
             }

@@ -36,7 +36,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
 
         #endregion
 
-        #region Window hippie image
+        #region Window icon image
 
         private Image    _imageWindow        = null;
 
@@ -799,13 +799,13 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                     // leaves it empty.
                     _menu = new TpuShortcutMenu();
 
-                    formNode = ((XmlNode)((XmlNode)this.Resources.Xml).SelectSingleNode("/Resources/Forms/Form[@Name='" + tpuWindowType + "']/Menu")) as XmlElement;
+                    formNode = ((XmlNode)this.Resources.Xml).SelectSingleNode("/Resources/Forms/Form[@Name='" + tpuWindowType + "']/Menu") as XmlElement;
                     if (formNode != null)
                     {
                         // The form's Menu element names, through its ref attribute, the Menus/Menu
                         // entry with the matching ID. A missing ref throws and is logged. An
                         // unknown ID hands null to SetFromXml.
-                        _menu.SetFromXml(((XmlNode)this.Resources.Xml).SelectSingleNode("/Resources/Menus/Menu[@ID='" + ((XmlNode)((XmlNode)formNode).Attributes["ref"]).Value + "']") as XmlElement);
+                        _menu.SetFromXml(((XmlNode)this.Resources.Xml).SelectSingleNode("/Resources/Menus/Menu[@ID='" + formNode.Attributes["ref"].Value + "']") as XmlElement);
                     }
                     m_iTpuApplication.UpdateShortcutMenu();
                 }
@@ -817,7 +817,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 // Finding and loading frames icon resource
                 try
                 {
-                    formNode = ((XmlNode)((XmlNode)this.Resources.Xml).SelectSingleNode("/Resources/Forms/Form[@Name='" + tpuWindowType + "']")) as XmlElement;
+                    formNode = ((XmlNode)this.Resources.Xml).SelectSingleNode("/Resources/Forms/Form[@Name='" + tpuWindowType + "']") as XmlElement;
                     if (formNode != null)
                     {
                         if (formNode.HasAttribute("Background"))
@@ -827,7 +827,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                                 // Here the image is loaded with new Bitmap, while TpuInitialize
                                 // uses ResourceManager. Either path sets both fields that drawing
                                 // needs.
-                                _imageBackground = new Bitmap(ResourceFolder + ((XmlNode)((XmlNode)formNode).Attributes["Background"]).Value);
+                                _imageBackground = new Bitmap(ResourceFolder + formNode.Attributes["Background"].Value);
                                 _imageArributesBackground = new System.Drawing.Imaging.ImageAttributes();
                             }
                             catch (Exception ex)
@@ -839,7 +839,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                         {
                             try
                             {
-                                SetIcon(new Bitmap(ResourceFolder + ((XmlNode)((XmlNode)formNode).Attributes["Icon"]).Value));
+                                SetIcon(new Bitmap(ResourceFolder + formNode.Attributes["Icon"].Value));
                             }
                             catch (Exception ex)
                             {
@@ -1531,13 +1531,13 @@ namespace DRAVEVIO.Robotics.Paint.TPU
                 {
                     case TpuPopupLocation.Bottom:
                         tpuPopup.Left = 0;
-                        tpuPopup.Top = (int)(Height - tpuPopup.Height);
+                        tpuPopup.Top = Height - tpuPopup.Height;
                         break;
                     default:
                         // Centers by halving with a shift, e.g. width 640 and popup width 300 give
                         // Left 170. A popup larger than the window gets a negative offset.
-                        tpuPopup.Left = (int)(Width - tpuPopup.Width) >> 1;
-                        tpuPopup.Top = (int)(Height - tpuPopup.Height) >> 1;
+                        tpuPopup.Left = (Width - tpuPopup.Width) >> 1;
+                        tpuPopup.Top = (Height - tpuPopup.Height) >> 1;
                         break;
                 }
                 tpuPopup.Font = Font;

@@ -900,7 +900,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls.Internal
             {
                 // Invoke is synchronous, so the skin is applied before SetSkin returns to the
                 // caller.
-                Invoke(new Handler<Skin.Skin>(SetSkin), new object[] { (object)skin });
+                Invoke(new Handler<Skin.Skin>(SetSkin), new object[] { skin });
                 return;
             }
             m_Skin = skin;
