@@ -155,8 +155,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             }
 
             // Leaves 2 pixels of padding on each side so centred text does not touch the border.
-            rcClient.Width -= 4;
-            rcClient.X += 2;
+            rcClient.Width -= 2 * Border;
+            rcClient.X += Border;
             graphics.DrawString(Text, Font, GdiProxy.BlackBrush, rcClient, m_StringFormat);
         }
 

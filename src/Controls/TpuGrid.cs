@@ -571,8 +571,8 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 						int nLeft;
 						int nRight;
 						nPos = rcs.Height / 2 - _GripperSpacingLines + rcs.Y;
-						nLeft = 1 + rcs.X;
-						nRight = rcs.Width - 1 - _GripperSpacingLines + rcs.X;
+						nLeft = _GripperSpacingBorder + rcs.X;
+						nRight = rcs.Width - _GripperSpacingBorder - _GripperSpacingLines + rcs.X;
 						g.DrawLine(GdiProxy.GrayPen, nLeft, nPos, nRight, nPos);
 						nPos += _GripperSpacingLines;
 						g.DrawLine(GdiProxy.GrayPen, nLeft, nPos, nRight, nPos);

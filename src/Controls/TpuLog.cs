@@ -22,7 +22,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         {
             // 320 x 96 pixels; a height of zero lines would make every fit test in Log remove all
             // items.
-            base.Size = new Size(320, 0x60);
+            base.Size = new Size(320, 96);
             base.DoubleBuffered = true;
             base.m_bTpuCanFocus = true;
             this.m_lstItems = new List<TpuLogItem>();
@@ -58,7 +58,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             rect.Width = this.m_LineHeight;
             layoutRect.Height = this.m_LineHeight;
             // 32000 pixels wide so DrawString never wraps a log line.
-            layoutRect.Width = 0x7d00;
+            layoutRect.Width = 32000;
             // When any images exist, every line is shifted right by one square icon cell, even
             // lines without an icon, so text stays aligned.
             if ((this.m_ImageList != null) && (this.m_ImageList.Images.Count > 0))

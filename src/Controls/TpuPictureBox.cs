@@ -16,7 +16,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         /// <summary>
         /// Size used when Scale is false, 16 x 16 by default.
         /// </summary>
-        private Size m_ScaleSize = new Size(0x10, 0x10);
+        private Size m_ScaleSize = new Size(16, 16);
 
         public TpuPictureBox()
         {

@@ -148,18 +148,18 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			{
 				if (m_bHorizontal)
 				{
-					int nRectBMiddle = (RectB.Width / 2) - 2 + RectB.X;
+					int nRectBMiddle = (RectB.Width / 2) - _GripperSpacingLines + RectB.X;
 					int nRectBTop = _GripperSpacingBorder + RectB.Y;
 					int nRectBBottom = RectB.Height - _GripperSpacingBorder + RectB.Y;
 					g.DrawLine(m_BorderPen, nRectBMiddle, nRectBTop, nRectBMiddle, nRectBBottom);
-					nRectBMiddle += 2;
+					nRectBMiddle += _GripperSpacingLines;
 					g.DrawLine(m_BorderPen, nRectBMiddle, nRectBTop, nRectBMiddle, nRectBBottom);
-					nRectBMiddle += 2;
+					nRectBMiddle += _GripperSpacingLines;
 					g.DrawLine(m_BorderPen, nRectBMiddle, nRectBTop, nRectBMiddle, nRectBBottom);
 				}
 				else
 				{
-					int nRectBMiddle = (RectB.Height / 2) - 2 + RectB.Y;
+					int nRectBMiddle = (RectB.Height / 2) - _GripperSpacingLines + RectB.Y;
 					int nRectBLeft = _GripperSpacingBorder + RectB.X;
 					int nRectBRight = RectB.Width - _GripperSpacingBorder + RectB.X;
 					g.DrawLine(m_BorderPen, nRectBLeft, nRectBMiddle, nRectBRight, nRectBMiddle);
