@@ -33,7 +33,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             Graphics graphics = base.CreateGraphics();
             // Line height is the ceiling of the measured height of one bar character in the
             // current font, for example 14.3 becomes 15 pixels.
-            this.m_LineHeight = (int)Math.Ceiling((double)graphics.MeasureString("|", this.Font).Height);
+            this.m_LineHeight = (int)Math.Ceiling(graphics.MeasureString("|", this.Font).Height);
             graphics.Dispose();
         }
 
@@ -50,7 +50,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         {
             base.DoDrawGraphics(e, rcClient);
             Graphics graphics = e.Graphics;
-            int num2 = 0;
+            int index = 0;
             graphics.Clear(this.BackColor);
             Rectangle rect = rcClient;
             Rectangle layoutRect = rcClient;
@@ -70,9 +70,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             {
                 foreach (TpuLogItem item in this.m_lstItems)
                 {
-                    // Skips the first m_Offset items; num2 counts every item, including skipped
+                    // Skips the first m_Offset items; index counts every item, including skipped
                     // ones.
-                    if (num2++ >= this.m_Offset)
+                    if (index++ >= this.m_Offset)
                     {
                         // Negative or out-of-range icon indexes draw no icon instead of throwing.
                         if (((this.m_ImageList != null) && (this.m_ImageList.Images.Count > item.IconIndex)) && (item.IconIndex >= 0))
@@ -172,7 +172,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                 // Line height is remeasured so scrolling and trimming match the new font.
                 base.Font = value;
                 Graphics graphics = base.CreateGraphics();
-                this.m_LineHeight = (int)Math.Ceiling((double)graphics.MeasureString("|", this.Font).Height);
+                this.m_LineHeight = (int)Math.Ceiling(graphics.MeasureString("|", this.Font).Height);
                 graphics.Dispose();
             }
         }

@@ -43,17 +43,17 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             this.m_bSelectionArrows = false;
             if (m_FontText == null)
             {
-                SizeF ef;
-                SizeF ef2;
+                SizeF sizeOneChar;
+                SizeF sizeTwoChars;
                 m_FontText = new System.Drawing.Font("Courier New", 11f, FontStyle.Regular);
                 Graphics graphics = base.CreateGraphics();
-                ef = graphics.MeasureString("X", m_FontText);
-                ef2 = graphics.MeasureString("XX", m_FontText);
+                sizeOneChar = graphics.MeasureString("X", m_FontText);
+                sizeTwoChars = graphics.MeasureString("XX", m_FontText);
                 graphics.Dispose();
                 // Per-character advance is the width of two characters minus one, which removes
                 // the padding MeasureString adds; e.g. 28 - 19 = 9 pixels.
-                m_sizeCharacter.Width = ((int)ef2.Width) - ((int)ef.Width);
-                m_sizeCharacter.Height = (int)ef.Height;
+                m_sizeCharacter.Width = ((int)sizeTwoChars.Width) - ((int)sizeOneChar.Width);
+                m_sizeCharacter.Height = (int)sizeOneChar.Height;
             }
             this.m_Offset = 0;
         }
@@ -100,8 +100,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 
         public void CursorMove(CursorMoveDirection dir)
         {
-            CursorMoveDirection direction = dir;
-            switch (direction)
+            switch (dir)
             {
                 case CursorMoveDirection.Left:
                     // From the select-all state, Left goes to the start and Right to the end
@@ -241,11 +240,11 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                     rcClient.Height -= rcClient.Height - height;
                 }
                 // A quarter of a character width is used as left padding.
-                int num3 = m_sizeCharacter.Width >> 2;
+                int padding = m_sizeCharacter.Width >> 2;
                 layoutRectangle = rcClient;
-                layoutRectangle.X += num3;
+                layoutRectangle.X += padding;
                 // As wide as the text, but no wider than the text area.
-                layoutRectangle.Width = Math.Min((this.Text.Length * m_sizeCharacter.Width) + (num3 << 1), rcClient.Width - num3);
+                layoutRectangle.Width = Math.Min((this.Text.Length * m_sizeCharacter.Width) + (padding << 1), rcClient.Width - padding);
                 CheckOffset();
                 string text = Text.Substring(this.m_Offset);
                 // The selection highlight is drawn while the pad is active and the cursor lies
@@ -269,7 +268,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                         {
                             x = 0;
                         }
-                        graphics.DrawLine(GdiProxy.BlackPen, (int)(layoutRectangle.Left + x), (int)layoutRectangle.Top, (int)(layoutRectangle.Left + x), (int)layoutRectangle.Bottom);
+                        graphics.DrawLine(GdiProxy.BlackPen, layoutRectangle.Left + x, layoutRectangle.Top, layoutRectangle.Left + x, layoutRectangle.Bottom);
                     }
                 }
                 else
@@ -288,7 +287,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                         {
                             x = 0;
                         }
-                        graphics.DrawLine(GdiProxy.BlackPen, (int)(layoutRectangle.Left + x), (int)layoutRectangle.Top, (int)(layoutRectangle.Left + x), (int)layoutRectangle.Bottom);
+                        graphics.DrawLine(GdiProxy.BlackPen, layoutRectangle.Left + x, layoutRectangle.Top, layoutRectangle.Left + x, layoutRectangle.Bottom);
                     }
                 }
             }

@@ -128,8 +128,8 @@ public class TpuProgressBar : TpuControlBase
 		rectangle = rcClient;
 		rectangle.Inflate(-1, -1);
 		// Pixels per unit: inner width 98 and Max 100 give 0.98, so Value 50 fills 49 pixels.
-		double num = (double)rectangle.Width / (double)m_Max;
-		rectangle.Width = (int)((double)m_Value * num);
+		double pixelsPerUnit = (double)rectangle.Width / m_Max;
+		rectangle.Width = (int)(m_Value * pixelsPerUnit);
 		rectangle.Height >>= 1;
 		Drawing.Drawing.GradientFill(graphics, rectangle, Color.DarkGreen, Color.LightGreen, FillDirection.TopToBottom);
 		rectangle.Y += rectangle.Height;
@@ -145,13 +145,13 @@ public class TpuProgressBar : TpuControlBase
 		if (bShowValue)
 		{
 			rectangle = rcClient;
-			double num2 = 0.0;
+			double percent = 0.0;
 			// Value 0 skips the division and shows 0%.
 			if (m_Value > 0)
 			{
-				num2 = (double)m_Value / (double)m_Max * 100.0;
+				percent = (double)m_Value / m_Max * 100.0;
 			}
-			graphics.DrawString(num2.ToString("F0") + "%", base.Font, GdiProxy.WhiteSmokeBrush, (RectangleF)rectangle, m_StringFormat);
+			graphics.DrawString(percent.ToString("F0") + "%", base.Font, GdiProxy.WhiteSmokeBrush, rectangle, m_StringFormat);
 		}
 	}
 }

@@ -126,12 +126,12 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             rect.Y = rcClient.Height = rcClient.Height >> 1;
 			graphics.FillRectangle(GdiProxy.BlackBrush, rect);
 			graphics.DrawRectangle(GdiProxy.LightGrayPen, rect);
-			// The division is done in integers before the cast; e.g. track width 176 with delta 10
-			// gives (176 - 6) / 10 = 17 px per step.
-			double num = (double)((rect.Width - rectImage.Width / 2) / this.m_Delta);
+			// The division is done in integers; e.g. track width 176 with delta 10 gives
+			// (176 - 6) / 10 = 17 px per step.
+			double pixelsPerStep = (rect.Width - rectImage.Width / 2) / this.m_Delta;
 			rectImage.Y = rect.Y - rectImage.Height / 2;
 			// Positions count from Minimum, so the thumb lines up with its tick.
-			rectImage.X = (int)((double)(this.m_Value - this.m_Minimum) * num) + rectImage.Width;
+			rectImage.X = (int)((this.m_Value - this.m_Minimum) * pixelsPerStep) + rectImage.Width;
 			Point[] points = new Point[6];
 			points[0].X = rectImage.Left;
 			points[0].Y = rectImage.Top;
@@ -148,7 +148,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			graphics.DrawPolygon(GdiProxy.GrayPen, points);
 			for (int i = this.m_Minimum; i <= this.m_Maximum; i++)
 			{
-				graphics.DrawLine(GdiProxy.BlackPen, (int)((double)(i - this.m_Minimum) * num) + this.m_Spacing + rectImage.Width / 2, base.ClientRectangle.Bottom - 4, (int)((double)(i - this.m_Minimum) * num) + this.m_Spacing + rectImage.Width / 2, base.ClientRectangle.Bottom - 7);
+				graphics.DrawLine(GdiProxy.BlackPen, (int)((i - this.m_Minimum) * pixelsPerStep) + this.m_Spacing + rectImage.Width / 2, base.ClientRectangle.Bottom - 4, (int)((i - this.m_Minimum) * pixelsPerStep) + this.m_Spacing + rectImage.Width / 2, base.ClientRectangle.Bottom - 7);
 			}
 		}
 	}

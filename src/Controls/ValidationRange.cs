@@ -17,7 +17,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 
         // constructors
         public ValidationRange(double min, double max)
-            : this(min, max, string.Empty, (DRAVEVIO.Robotics.Paint.Resources.Resources)null)
+            : this(min, max, string.Empty, null)
         {
         }
 
@@ -26,7 +26,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         /// the warning.
         /// </summary>
         public ValidationRange(double min, double max, string text)
-            : this(min, max, text, (DRAVEVIO.Robotics.Paint.Resources.Resources)null)
+            : this(min, max, text, null)
         { 
         }
 
