@@ -187,13 +187,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                 return;
             }
 
-            Point ptMouse;
-            Point mousePos = Control.MousePosition;
-
             // The click is dropped when the pointer has left the client area, so releasing outside
             // does not fire OnEnter.
-            ptMouse = new Point(mousePos.X, Control.MousePosition.Y);
-            ptMouse = PointToClient(ptMouse);
+            Point ptMouse = PointToClient(Control.MousePosition);
 
             if (!ClientRectangle.Contains(ptMouse)) return;
             if (OnEnter != null) OnEnter(this, new TpuKeyEventArgs(enumKeys.Enter));

@@ -354,8 +354,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         {
             if (base.Enabled == true)
             {
-                enumKeys keys = tpuKey.KeyData;
-                if (keys == enumKeys.Enter)
+                if (tpuKey.KeyData == enumKeys.Enter)
                 {
                     // Enter toggles and consumes the key while enabled; when disabled the key goes
                     // to the base handler.

@@ -539,7 +539,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 				if (m_nCellHeight == 0)
 					nRowsVisible = 0;
                 else
-                    nRowsVisible = (int)this.Height / m_nCellHeight;
+                    nRowsVisible = this.Height / m_nCellHeight;
 				if (nRowsVisible < this.Items.Rows)
 				{
 					rcs = rcClient;
@@ -1125,7 +1125,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 					|| pt.Y > this.ClientRectangle.Bottom)
 					return;
 
-				rc = new Rectangle();
 				rc = this.ClientRectangle;
 				rc.X++;
 				rc.Y++;
@@ -1190,7 +1189,6 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 					|| pt.Y > this.ClientRectangle.Bottom)
 					return;
 
-				rc = new Rectangle();
 				rc = this.ClientRectangle;
 				rc.X++;
 				rc.Y++;

@@ -987,9 +987,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
 
             // Maps the screen mouse position to client coordinates, because the click arguments
             // carry no position.
-            Point point = TpuListView.MousePosition;
-            point = new Point(point.X, TpuListView.MousePosition.Y);
-            point = base.PointToClient(point);
+            Point point = base.PointToClient(TpuListView.MousePosition);
 
             bool containsClick = base.ClientRectangle.Contains(point);
             if (!containsClick) {

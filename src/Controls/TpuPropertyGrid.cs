@@ -244,9 +244,8 @@ public class TpuPropertyGrid : TpuControlBase
 		{
 			return true;
 		}
-		enumKeys keyData = tpuKey.KeyData;
 		// Enter is ignored while disabled but still reported as handled.
-		if (keyData == enumKeys.Enter && base.Enabled)
+		if (tpuKey.KeyData == enumKeys.Enter && base.Enabled)
 		{
 			try
 			{

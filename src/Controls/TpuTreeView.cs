@@ -309,19 +309,19 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
         /// <summary>
         /// Gets the parent of the selected item. Recursive.
         /// </summary>
-        /// <param name="iPropertyItem">The item which requires a parent.</param>
+        /// <param name="item">The item which requires a parent.</param>
         /// <param name="list">The list of items to search within.</param>
         /// <returns>The parent of the selected item, if one exists.</returns>
-        TpuTreeViewItem GetParent(TpuTreeViewItem iPropertyItem, IList<TpuTreeViewItem> list) {
+        TpuTreeViewItem GetParent(TpuTreeViewItem item, IList<TpuTreeViewItem> list) {
             // The search is depth-first and includes collapsed branches. It returns null for a
             // top-level item and for an item that is not in the tree.
             TpuTreeViewItem returnval = null;
 
             foreach (TpuTreeViewItem child in list) {
-                if (child.Children.Contains(iPropertyItem))
+                if (child.Children.Contains(item))
                     return child;
                 
-                returnval = GetParent(iPropertyItem, child.Children);
+                returnval = GetParent(item, child.Children);
                 if (returnval != null)
                     return returnval;
             }
@@ -331,10 +331,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
         /// <summary>
         /// Returns the parent TpuTreeViewItem of the supplied TpuTreeViewItem supplied.
         /// </summary>
-        /// <param name="iPropertyItem">The item to find the parent of.</param>
+        /// <param name="item">The item to find the parent of.</param>
         /// <returns></returns>
-        public TpuTreeViewItem GetParent(TpuTreeViewItem iPropertyItem) {
-            return GetParent(iPropertyItem, Items);
+        public TpuTreeViewItem GetParent(TpuTreeViewItem item) {
+            return GetParent(item, Items);
         }
 
         public enum NavigationDirection :int
@@ -476,21 +476,21 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
 
         }
 
-        private TpuTreeViewItem SelectParentsNext(TpuTreeViewItem iPropertyItem) {
-            TpuTreeViewItem parent = GetParent(iPropertyItem, this.m_Items);
+        private TpuTreeViewItem SelectParentsNext(TpuTreeViewItem item) {
+            TpuTreeViewItem parent = GetParent(item, this.m_Items);
             int index;
 
             if (parent != null) {
                 // This climbs towards the root until an ancestor with a following sibling is
                 // found.
-                index = parent.Children.IndexOf(iPropertyItem);
+                index = parent.Children.IndexOf(item);
                 if (index >= 0 && index < parent.Children.Count - 1) {
                     return parent.Children[index + 1];
                 } else {
                     return SelectParentsNext(parent);
                 }
             } else {
-                index = this.m_Items.IndexOf(iPropertyItem);
+                index = this.m_Items.IndexOf(item);
                 if (index < m_Items.Count - 1) {
                     return this.m_Items[index + 1];
                 } else {
@@ -503,10 +503,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
         /// This returns the last row that is visible under the item. It descends into the last
         /// child only while each item is expanded.
         /// </summary>
-        private TpuTreeViewItem SelectInnerLast(TpuTreeViewItem iPropertItem) {
-            TpuTreeViewItem treeViewItem = iPropertItem;
-            if (iPropertItem.Children.Count > 0 && iPropertItem.Expanded) {
-                treeViewItem = SelectInnerLast(iPropertItem.Children[iPropertItem.Children.Count - 1]);
+        private TpuTreeViewItem SelectInnerLast(TpuTreeViewItem item) {
+            TpuTreeViewItem treeViewItem = item;
+            if (item.Children.Count > 0 && item.Expanded) {
+                treeViewItem = SelectInnerLast(item.Children[item.Children.Count - 1]);
             }
             return treeViewItem;
         }
@@ -535,9 +535,9 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls {
         /// <summary>
         /// Scrolls so that the item's row lies inside the client area.
         /// </summary>
-        private void EnsureVisible(TpuTreeViewItem iProperyItem) {
+        private void EnsureVisible(TpuTreeViewItem item) {
             int line = -1;
-            if (iProperyItem == null || !GetLine(this.m_Items, ref line, iProperyItem))
+            if (item == null || !GetLine(this.m_Items, ref line, item))
                 return;
             int rows = ClientSize.Height / m_CharacterHeight;
             if (m_ScrollOffset > line)
