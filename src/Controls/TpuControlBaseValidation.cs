@@ -41,7 +41,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
         {
             // Messages are shown only when the direct parent is a TpuWindowBase; otherwise
             // failures are reported silently.
-            Control parent = Parent as TpuWindowBase;
+            TpuWindowBase parent = Parent as TpuWindowBase;
 
             foreach (ValidationBase v in m_lstValidationEntries)
             {
@@ -53,16 +53,16 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
                         {
                             if (v.Resources != null)
                             {
-                                ((TpuWindowBase)parent).TpuApplication.TpuShowMessage(v.Resources.GetString(v.ResourceID), enumIndicatorType.Warning);
+                                parent.TpuApplication.TpuShowMessage(v.Resources.GetString(v.ResourceID), enumIndicatorType.Warning);
                             }
                             else
                             {
-                                ((TpuWindowBase)parent).TpuApplication.TpuShowMessage(v.ResourceID, enumIndicatorType.Warning);
+                                parent.TpuApplication.TpuShowMessage(v.ResourceID, enumIndicatorType.Warning);
                             }
                         }
                         else
                         {
-                            ((TpuWindowBase)parent).TpuApplication.TpuHideMessage();
+                            parent.TpuApplication.TpuHideMessage();
                         }
                     }
 
@@ -73,7 +73,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             // Any earlier warning is cleared once the value passes.
             if(parent != null)
             {
-                ((TpuWindowBase)parent).TpuApplication.TpuHideMessage();
+                parent.TpuApplication.TpuHideMessage();
             }
 
             return true;
