@@ -203,10 +203,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             CollectRenderingBlocks(m_Root, m_RenderingBlocks);
             // Returns the y just past the last row, measured after subtracting Offset, so it is
             // not the total content height unless Offset is 0.
-            int h = DrawRenderingBlocks(graphics, rc, Offset, m_RenderingBlocks);
-
-
-            return h;
+            return DrawRenderingBlocks(graphics, rc, Offset, m_RenderingBlocks);
         }
         #region Collect RenderingBlocks from the html
         /// <summary>

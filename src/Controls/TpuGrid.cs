@@ -1309,9 +1309,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 		}
 		private int GetHeight()
 		{
-			int nHeight = 0;
-			nHeight = this.m_nCellHeight * this.m_GridData.Rows;
-			return nHeight;
+			return this.m_nCellHeight * this.m_GridData.Rows;
 		}
 		#endregion
 		#region Invalidate
