@@ -599,7 +599,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 				// Draw headers separately, so they are never "scrolled away".
 				int columns = m_GridData.Columns;
 				int rows = rcClient.Height / m_nCellHeight;
-				int x;
+				int r;
 				TpuGridColumnInfo colInfo;
 				int nImageWidth;
 				Rectangle rcImage = new Rectangle();
@@ -623,17 +623,17 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 					if (rc.Left >= e.ClipRectangle.Left)
 					{
 						// Draw every cell individually...
-						for (x = 0; x < rows; x++)
+						for (r = 0; r < rows; r++)
 						{
-							row = x;
-							if (x >= m_nRowsHeader)
+							row = r;
+							if (r >= m_nRowsHeader)
 								row += m_ViewOffset.Y;
 							if (row >= m_GridData.Rows)
 								break;
-							rc.Y = rcClient.Top + x * m_nCellHeight;
+							rc.Y = rcClient.Top + r * m_nCellHeight;
 							if (e.ClipRectangle.IntersectsWith(rc))
 							{
-								if (x < m_nRowsHeader || c < m_nColumnsHeader)
+								if (r < m_nRowsHeader || c < m_nColumnsHeader)
 								{
 									if (row == this.Row || (column == this.Column && !this.WholeLineSelection))
 										g.FillRectangle(m_BrushHeaderBackgroundSelected, rc);
@@ -643,7 +643,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 								}
 								else
 								{
-									if (x + m_ViewOffset.Y == m_Cursor.Y)
+									if (r + m_ViewOffset.Y == m_Cursor.Y)
 									{
 										// In a data row on the cursor, either the whole line is
 										// highlighted or only the cell whose scrolled column
@@ -663,7 +663,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 												// Data rows alternate between the skin background
 												// and white smoke, counted from the first row after
 												// the headers.
-												if (((x - m_nRowsHeader) %2) == 0)
+												if (((r - m_nRowsHeader) %2) == 0)
 													g.FillRectangle(m_Skin.GetBackground(false, false), rc);
 												else
 													g.FillRectangle(GdiProxy.WhiteSmokeBrush, rc);
@@ -676,7 +676,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 									{
 										if (this.Enabled)
 										{
-											if (((x - m_nRowsHeader) %2) == 0)
+											if (((r - m_nRowsHeader) %2) == 0)
 												g.FillRectangle(m_Skin.GetBackground(false, false), rc);
 											else
 												g.FillRectangle(GdiProxy.WhiteSmokeBrush, rc);
@@ -1111,7 +1111,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			{
 				Point pt;
 				Rectangle rc;
-				int x;
+				int row;
 				int j;
 				int column;
 				TpuGridColumnInfo colInfo;
@@ -1132,10 +1132,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 				rc.Height--;
 				DrawFocusBorder(null, ref rc);
 				// Row and ColumnsHeader are not scrolled
-				x = (pt.Y - this.ClientRectangle.Top) / m_nCellHeight + m_ViewOffset.Y;
-				if (x - m_ViewOffset.Y < m_nRowsHeader || x >= m_GridData.Rows)
+				row = (pt.Y - this.ClientRectangle.Top) / m_nCellHeight + m_ViewOffset.Y;
+				if (row - m_ViewOffset.Y < m_nRowsHeader || row >= m_GridData.Rows)
 					return;
-				m_Cursor.Y = x;
+				m_Cursor.Y = row;
 				if (m_bWholeLineSelection)
 				{
 					TpuInvalidate();
@@ -1175,7 +1175,7 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 			{
 				Point pt;
 				Rectangle rc;
-				int x;
+				int row;
 				int j;
 				int column;
 				TpuGridColumnInfo colInfo;
@@ -1196,10 +1196,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 				rc.Height--;
 				DrawFocusBorder(null, ref rc);
 				// Row and ColumnsHeader are not scrolled
-				x = (pt.Y - this.ClientRectangle.Top) / m_nCellHeight + m_ViewOffset.Y;
-				if (x - m_ViewOffset.Y < m_nRowsHeader || x >= m_GridData.Rows)
+				row = (pt.Y - this.ClientRectangle.Top) / m_nCellHeight + m_ViewOffset.Y;
+				if (row - m_ViewOffset.Y < m_nRowsHeader || row >= m_GridData.Rows)
 					return;
-				m_Cursor.Y = x;
+				m_Cursor.Y = row;
 				if (m_bWholeLineSelection)
 				{
 					TpuInvalidate();
