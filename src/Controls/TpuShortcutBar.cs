@@ -160,10 +160,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 				// Comments and other non-element nodes are skipped: SetFromXml(null) is false.
 				foreach (XmlNode node in xmlElement.ChildNodes)
 				{
-					TpuShortcutBar.TpuShortcut value = new TpuShortcutBar.TpuShortcut("", "");
-					if (value.SetFromXml(node as XmlElement))
+					TpuShortcutBar.TpuShortcut subItem = new TpuShortcutBar.TpuShortcut("", "");
+					if (subItem.SetFromXml(node as XmlElement))
 					{
-						this.AddSubItem(value);
+						this.AddSubItem(subItem);
 					}
 				}
 				return true;
@@ -196,13 +196,13 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
             public TpuShortcutBar.TpuShortcut GetItem(string id)
             {
                 TpuShortcutBar.TpuShortcut item=null;
-                foreach (TpuShortcutBar.TpuShortcut temp in m_lstSubItems)
+                foreach (TpuShortcutBar.TpuShortcut subItem in m_lstSubItems)
                 {
-                    if (temp.ID==id)
+                    if (subItem.ID==id)
                     {
-                        return temp;
+                        return subItem;
                     }
-                    item = temp.GetItem(id);
+                    item = subItem.GetItem(id);
                     if (item!=null)
                     {
                         return item;
@@ -361,10 +361,10 @@ namespace DRAVEVIO.Robotics.Paint.TPU.Controls
 				}
 				foreach (XmlNode node in xmlElement.ChildNodes)
 				{
-					TpuShortcutBar.TpuShortcut value = new TpuShortcutBar.TpuShortcut("", "");
-					if (value.SetFromXml(node as XmlElement))
+					TpuShortcutBar.TpuShortcut subItem = new TpuShortcutBar.TpuShortcut("", "");
+					if (subItem.SetFromXml(node as XmlElement))
 					{
-						this.AddSubItem(value);
+						this.AddSubItem(subItem);
 					}
 				}
 				return true;
