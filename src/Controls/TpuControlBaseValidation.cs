@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Text;
-using System.Windows.Forms;
 using DRAVEVIO.Robotics.Paint;
 
 namespace DRAVEVIO.Robotics.Paint.TPU.Controls
